@@ -1,0 +1,27 @@
+using FlipCalendar.Properties;
+using FlipCalendar.Views;
+using Microsoft.Win32;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using windrawingMedia = System.Windows.Media;
+
+
+namespace FlipCalendar
+{
+    /// <summary>
+    /// Flag values, one bit each from 0x01 to 0x10, so kinds can be combined with bitwise OR and
+    /// tested with AND.
+    /// </summary>
+    public enum MsgType
+    {
+        None = 0x00,
+        Notify = 0x01,
+        Seconds = 0x02,
+        Minute = 0x04,
+        Hour = 0x08,
+        M10 = 0x10,
+    };
+}
