@@ -498,7 +498,7 @@ namespace FlipCalendar
         private void setNotify(iCalendar.Data data)
         {
             _NotifyMsg = data.Message();
-            _NotifyTime = data.STime.Subtract(new(0, _AlarmMinutes, 0));
+            _NotifyTime = data.STime.Subtract(new TimeSpan(0, _AlarmMinutes, 0));
             data.Done = true;
         }
         private void Tray_Display_Click(object sender, RoutedEventArgs e)

@@ -302,7 +302,7 @@ namespace FlipCalendar
 					}
 
 					// The anchor jumps to the matching day's section of the hourly page.
-					Process.Start(url + "1hour.html" + sub);
+					Process.Start(new ProcessStartInfo(url + "1hour.html" + sub) { UseShellExecute = true });
 				}
 				if ("Hour3" == btn.Name)
 				{
@@ -316,7 +316,7 @@ namespace FlipCalendar
 						sub = "#forecast-point-3h-dayaftertomorrow";
 					}
 
-					Process.Start(url + "3hours.html" + sub);
+					Process.Start(new ProcessStartInfo(url + "3hours.html" + sub) { UseShellExecute = true });
 				}
 			}
 			catch { }

@@ -1,5 +1,4 @@
 using FlipCalendar.Properties;
-using FlipCalendar.Views;
 using Microsoft.Win32;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;

@@ -55,7 +55,7 @@ namespace FlipCalendar
 
                     //        ShowCmd Max Min X  Y  Style L T R  B 
                     Properties.Settings.Default.MainWindow = string.Format("44,0,1,-1,-1,-1,-1,{0:F0},{1:F0},{2:F0},{3:F0}",
-                                    left, top, w, h);
+                                    left, top, left + w, top + h);
                 }
                 WINDOWPLACEMENT w2 = WINDOWPLACEMENT.CreateFromCsv(Properties.Settings.Default.MainWindow);
                 int ww = w2.rcNormalPosition_right - w2.rcNormalPosition_left;
