@@ -73,9 +73,9 @@ namespace ControlLibrary
         }
 
         /// <summary>
-        /// 言葉の表を edit なら VoiceSetDlg で直し、文法を作り直す。restart なら認識を止めずに続ける
+        /// 言葉の表を edit なら VoiceSetDlg で直し、文法を読み直す。listen なら続けて認識を始める
         /// </summary>
-        public void RuleUpdate(bool edit, bool restart = true)
+        public void RuleUpdate(bool edit, bool listen = true)
         {
             if (_engine == null) return;
             if (edit)
@@ -86,11 +86,8 @@ namespace ControlLibrary
                 _saved.Clear();
                 _saved.AddRange(rules);
             }
-            bool active = Active;
-            SetState(false);
-            _engine.RecognizeAsyncStop();
             LoadGrammar();
-            if (restart && active) SetState(true);
+            if (listen) SetState(true);
         }
 
         private void LoadGrammar()

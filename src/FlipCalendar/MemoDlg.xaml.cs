@@ -95,6 +95,7 @@ namespace FlipCalendar
 		private void ShowContextMenu()
 		{
 			if (SystemMenu == null) return;
+			SystemMenu.Placement = PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
 			SystemMenu.PlacementTarget = this; SystemMenu.IsOpen = true;
 		}
 

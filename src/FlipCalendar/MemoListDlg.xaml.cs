@@ -134,6 +134,7 @@ namespace FlipCalendar
 			{
 				return;
 			}
+			SystemMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
 			SystemMenu.PlacementTarget = this;
 			SystemMenu.IsOpen = true;
 		}

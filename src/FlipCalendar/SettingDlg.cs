@@ -343,6 +343,7 @@ namespace FlipCalendar
         {
             if (SystemMenu == null)
                 return;
+            SystemMenu.Placement = PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
             SystemMenu.PlacementTarget = this;
             SystemMenu.IsOpen = true;
         }

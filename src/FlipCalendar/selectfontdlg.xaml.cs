@@ -85,6 +85,7 @@ namespace FlipCalendar {
             if (SystemMenu is null)
                 return;
 
+            SystemMenu.Placement = PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
             SystemMenu.PlacementTarget = this;
             SystemMenu.IsOpen = true;   
         }

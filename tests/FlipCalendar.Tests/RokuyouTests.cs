@@ -36,10 +36,12 @@ namespace FlipCalendar.Tests
             Assert.Equal(string.Empty, sekki);
         }
 
-        [Fact]
-        public void OutsideTheComputableRangeBothAreEmpty()
+        [Theory]
+        [InlineData(Rokuyou.MinYear - 1, 3, 21)]
+        [InlineData(Rokuyou.MaxYear + 1, 3, 20)]
+        public void OutsideTheComputableRangeBothAreEmpty(int year, int month, int day)
         {
-            Assert.Equal(string.Empty, new Rokuyou().get(Rokuyou.MaxYear + 1, 1, 1, out string sekki));
+            Assert.Equal(string.Empty, new Rokuyou().get(year, month, day, out string sekki));
             Assert.Equal(string.Empty, sekki);
         }
     }
