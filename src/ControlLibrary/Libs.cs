@@ -28,6 +28,8 @@ namespace ControlLibrary
         public static bool GetStoreLocal(string exePath, string packageId, out string localPath)
         {
             localPath = string.Empty;
+            // パッケージのアプリは WindowsApps フォルダから起動される
+            if (exePath.IndexOf(@"\WindowsApps\", StringComparison.OrdinalIgnoreCase) < 0) return false;
             int length = 0;
             try
             {
@@ -49,8 +51,8 @@ namespace ControlLibrary
         public static void SetHtmlHead()
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-            if (s_Client.DefaultRequestHeaders.UserAgent.Count == 0)
-                s_Client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (Windows NT 10.0; Win64; x64)");
+            if (s_Client.DefaultRequestHeaders.UserAgent.Count != 0) return;
+            s_Client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (Windows NT 10.0; Win64; x64)");
             s_Client.Timeout = TimeSpan.FromSeconds(30);
         }
 
