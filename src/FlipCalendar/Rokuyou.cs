@@ -75,19 +75,13 @@ namespace FlipCalendar
                 }
             }
 
-            int number = 11;
-            for (int i = 0; i < months; i++)
+            int n = 0, number = 11;
+            while (starts[n + 1] <= jdn)
             {
-                if (0 < i && i != leap) number = number % 12 + 1;
-                if (jdn < starts[i + 1])
-                {
-                    lunarMonth = number;
-                    lunarDay = (int)(jdn - starts[i]) + 1;
-                    return;
-                }
+                if (++n != leap) number = number % 12 + 1;
             }
-            lunarMonth = 11;
-            lunarDay = (int)(jdn - last) + 1;
+            lunarMonth = number;
+            lunarDay = (int)(jdn - starts[n]) + 1;
         }
 
         /// <summary>
