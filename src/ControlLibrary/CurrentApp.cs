@@ -73,7 +73,7 @@ namespace ControlLibrary
         /// <summary>
         /// 他のインスタンスが置いたハンドル。無ければ IntPtr.Zero
         /// </summary>
-        public static IntPtr GetMMFData(string name)
+        internal static IntPtr GetMMFData(string name)
         {
             try
             {

@@ -12,10 +12,7 @@ namespace NotifyIconMsg
     /// </summary>
     public enum ToolTipIconEx
     {
-        None = Forms.ToolTipIcon.None,
         Info = Forms.ToolTipIcon.Info,
-        Warning = Forms.ToolTipIcon.Warning,
-        Error = Forms.ToolTipIcon.Error,
     }
 
     /// <summary>

@@ -18,7 +18,6 @@ namespace ControlLibrary
         public class TalkInfo
         {
             public string Name { get; set; }
-            public string Description { get; set; }
         }
 
         private readonly SpeechSynthesizer _synth;
@@ -64,7 +63,7 @@ namespace ControlLibrary
             var culture = new CultureInfo(int.Parse(lcid, NumberStyles.HexNumber));
             int no = 0;
             _talkers = _synth.GetInstalledVoices(culture).Where(v => v.Enabled)
-                             .ToDictionary(v => no++, v => new TalkInfo { Name = v.VoiceInfo.Name, Description = v.VoiceInfo.Description });
+                             .ToDictionary(v => no++, v => new TalkInfo { Name = v.VoiceInfo.Name });
             AvatorNo = _talkers.ContainsKey(talker) ? talker : 0;
             return _talkers;
         }

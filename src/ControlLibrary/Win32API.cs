@@ -59,9 +59,6 @@ namespace ControlLibrary
     {
         public enum DpiAwarenessContext
         {
-            UNAWARE = -1,
-            SYSTEM_AWARE = -2,
-            PER_MONITOR_AWARE = -3,
             PER_MONITOR_AWARE_V2 = -4,
         }
 
@@ -77,13 +74,13 @@ namespace ControlLibrary
         public const int WM_SYSKEYDOWN = 0x0104;
         public const int VK_F4 = 0x73;
         public const uint WM_SYSCOMMAND = 0x0112;
-        public const int WM_NCRBUTTONUP = 0x00A5;
-        public const int HTCAPTION = 2;
         public const int SC_SIZE = 0xF000;
         public const int SC_MOVE = 0xF010;
         public const uint SWP_NOSIZE = 0x0001;
         public const uint SWP_NOZORDER = 0x0004;
         public const uint SWP_NOACTIVATE = 0x0010;
+        private const int WM_NCRBUTTONUP = 0x00A5;
+        private const int HTCAPTION = 2;
         private const uint MONITOR_DEFAULTTONULL = 0;
         private const uint MONITOR_DEFAULTTONEAREST = 2;
         private const int SW_SHOWNORMAL = 1;
