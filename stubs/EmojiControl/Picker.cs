@@ -45,7 +45,9 @@ namespace Emoji.Wpf
                 grid.Children.Add(item);
             }
             button.Click += (s, e) => popup.IsOpen = button.IsChecked == true;
-            popup.Closed += (s, e) => button.IsChecked = false;
+            // 開いている間はボタンを押せないようにして、外側クリックで閉じた直後に開き直さない
+            popup.Opened += (s, e) => button.IsHitTestVisible = false;
+            popup.Closed += (s, e) => { button.IsChecked = false; button.IsHitTestVisible = true; };
             Children.Add(button);
             Children.Add(popup);
         }
