@@ -24,11 +24,11 @@ namespace ControlLibrary
         /// <summary>
         /// 最初のインスタンスなら true。既に動いていれば、activate の時はそのウインドウを前面にして false
         /// </summary>
-        /// <param name="name">ミューテックス名(MMFData と同じ名前)</param>
+        /// <param name="name">MMFData と同じ名前(ミューテックスには "_Mutex" を付けて、共有メモリと名前を分ける)</param>
         /// <param name="suffix">名前に付け足す識別子</param>
         public bool CheckCurrent(string name, string suffix, bool activate)
         {
-            _mutex = new Mutex(true, name + suffix, out bool createdNew);
+            _mutex = new Mutex(true, name + suffix + "_Mutex", out bool createdNew);
             if (createdNew) return true;
 
             _mutex.Dispose();
@@ -81,7 +81,7 @@ namespace ControlLibrary
                 using var view = mmf.CreateViewAccessor();
                 return new IntPtr(view.ReadInt64(0));
             }
-            catch (FileNotFoundException) { return IntPtr.Zero; }
+            catch (IOException) { return IntPtr.Zero; }
         }
 
         public void Close()
