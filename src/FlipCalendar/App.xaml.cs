@@ -438,7 +438,7 @@ namespace FlipCalendar
         }
         public void Notify()
         {
-            if (string.IsNullOrEmpty(_NotifyMsg)) return;
+            if (string.IsNullOrEmpty(_NotifyMsg) || !NotifyTime) return;
 
             #region メッセージ表示
             string title = string.Empty;

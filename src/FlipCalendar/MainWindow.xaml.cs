@@ -239,9 +239,9 @@ namespace FlipCalendar
                 }
                 break;
             case Key.X:
-                int iTouch = Win32API.GetSystemMetrics(Win32API.SystemMetric.SM_MAXIMUMTOUCHES);
-                // Manipulation is toggled only when the SM_MAXIMUMTOUCHES result has a bit set
-                // inside the 0xc0 mask. Otherwise a tip is shown and the state stays as it is.
+                int iTouch = Win32API.GetSystemMetrics(Win32API.SystemMetric.SM_DIGITIZER);
+                // Manipulation is toggled only when SM_DIGITIZER has NID_MULTI_INPUT or NID_READY
+                // (0xc0) set. Otherwise a tip is shown and the state stays as it is.
                 if ((iTouch & 0xc0) != 0) {
                     IsManipulationEnabled = !IsManipulationEnabled;
                 } else {
@@ -533,7 +533,7 @@ namespace FlipCalendar
             // Decelerations are in device-independent pixels or degrees per millisecond squared.
             // 10 * 96 / 1000² is 10 inches per second squared, at 96 DIP per inch.
             e.TranslationBehavior.DesiredDeceleration = 10.0 * 96.0 / (1000.0 * 1000.0);
-            e.ExpansionBehavior.DesiredDeceleration = 0.1 * 96;
+            e.ExpansionBehavior.DesiredDeceleration = 0.1 * 96 / (1000.0 * 1000.0);
             // 720 / 1000² is 720 degrees per second squared.
             e.RotationBehavior.DesiredDeceleration = 720 / (1000.0 * 1000.0);
             e.Handled = true;

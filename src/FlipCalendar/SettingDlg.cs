@@ -423,7 +423,7 @@ namespace FlipCalendar
         {
             // In paged mode the text box is stale, so the pages are collected back into it first.
             // The saved message has line breaks removed and trailing whitespace trimmed.
-            if(!msgText.IsVisible)
+            if(msgText.Visibility != Visibility.Visible)
             {
                 msgText.Text = msgData.getTextData();
             }
@@ -649,16 +649,16 @@ namespace FlipCalendar
             dialog.Boundary = this._Boundary;
             dialog.Owner = this;
             dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            // The colour previews are rebuilt only when the boundary setting changed, because
-            // setToolTip draws with it. The font name is simply stored.
+            // The colour previews are rebuilt after a change, because setToolTip draws with both
+            // the font and the boundary setting.
             if (dialog.ShowDialog().GetValueOrDefault())
             {
                 this._strFontName = dialog.fontName;
                 if (dialog.Boundary != this._Boundary)
                 {
                     this._Boundary = dialog.Boundary;
-                    PreviewColor();
                 }
+                PreviewColor();
             }
         }
         // ツールチップ用メッセージ編集可否

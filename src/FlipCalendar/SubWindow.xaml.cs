@@ -222,8 +222,8 @@ namespace FlipCalendar
         }
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            // 0x104 is WM_SYSKEYDOWN and 115 is the F10 virtual key; marking it handled keeps F10
-            // from starting menu mode in the borderless window.
+            // 0x104 is WM_SYSKEYDOWN and 115 is the F4 virtual key (VK_F4); marking it handled
+            // blocks Alt+F4, as the main window does.
             if(0x104 == msg && 115 == wParam.ToInt32())
             {
                 handled = true;
