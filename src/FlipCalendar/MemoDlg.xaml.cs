@@ -142,9 +142,8 @@ namespace FlipCalendar
 			{
 				n += 2;
 				var temp = string.Empty;
-				// The first "}" in the whole memo is used; when it comes before the "A{" the
-				// Substring call throws.
-				var m = xData.strMemo.IndexOf("}");
+				// The "}" that closes the "A{" is searched for from just after it.
+				var m = xData.strMemo.IndexOf("}", n);
 				if (0 <= m)
 				{
 					temp = xData.strMemo.Substring(n, m - n);

@@ -314,9 +314,9 @@ namespace FlipCalendar
 					var sep = data2.IndexOf(':');
 					if (0 < sep && !bTime)
 					{
-						// Hour field is the one or two characters before the colon: "9:30" gives
-						// hr=1, "12:30" gives hr=2.
-						var hr = 2 <= sep ? 2 : 1;
+						// Hour field is the one or two characters before the colon: two only when
+						// the one two places before the colon is a digit, so "～9:30" gives hr=1.
+						var hr = 2 <= sep && char.IsAsciiDigit(data2[sep - 2]) ? 2 : 1;
 						DateTime ate;
 						// Minutes need two digits after the colon; "9:3" fails the length check
 						// and the line falls through as text.
@@ -342,7 +342,7 @@ namespace FlipCalendar
 								sep = data2.IndexOf(':', n + 1);
 								if (0 < sep)
 								{
-									hr = 2 <= sep ? 2 : 1;
+									hr = 2 <= sep && char.IsAsciiDigit(data2[sep - 2]) ? 2 : 1;
 									if (sep + 2 < data2.Length &&
 										int.TryParse(data2.Substring(sep - hr, hr), out hour) &&
 										int.TryParse(data2.Substring(sep + 1, 2), out min) &&
