@@ -62,6 +62,8 @@ namespace FlipCalendar
             if(WebData.Error){
                 return false;
             }
+            // The page is read into new data, so the data that Copy shares is not written over.
+            Local   = new LOCALWEATHER();
 
             // The first h2 text on the page becomes the city name, replacing the name taken from
             // CityList in GetData.
@@ -421,8 +423,8 @@ namespace FlipCalendar
         }
 
         /// <summary>
-        /// Local is shared by reference, not copied, so changes made through either object are seen
-        /// by both.
+        /// Local is shared by reference, not copied; a fetch through either object replaces its
+        /// own Local with new data, so it never writes into the other's.
         /// </summary>
         public void Copy(WeatherData w)
         {
