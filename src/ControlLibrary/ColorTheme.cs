@@ -27,8 +27,6 @@ namespace ControlLibrary
         [DllImport("uxtheme.dll", EntryPoint = "#136")]
         private static extern void FlushMenuThemes();
 
-        public ColorTheme() { }
-
         /// <summary>
         /// アプリがダークモードの時 true
         /// </summary>

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Documents;
-using System.Windows.Input;
 using System.Windows.Media;
 
 namespace ControlLibrary
@@ -30,7 +29,6 @@ namespace ControlLibrary
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            if (AdornedElement.RenderSize.Width < 20) return;
 
             var transform = new TranslateTransform(AdornedElement.RenderSize.Width - 15, (AdornedElement.RenderSize.Height - 5) / 2);
             drawingContext.PushTransform(transform);
@@ -61,11 +59,6 @@ namespace ControlLibrary
         {
             var text = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
             text.SetBinding(TextBox.TextProperty, new Binding(nameof(MyValue)) { Source = this, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus });
-            text.PreviewKeyDown += (s, e) =>
-            {
-                if (e.Key == Key.Up) { MyValue++; e.Handled = true; }
-                if (e.Key == Key.Down) { MyValue--; e.Handled = true; }
-            };
             var up = new RepeatButton { Content = "▲", FontSize = 7, Padding = new Thickness(2, 0, 2, 0) };
             var down = new RepeatButton { Content = "▼", FontSize = 7, Padding = new Thickness(2, 0, 2, 0) };
             up.Click += (s, e) => MyValue++;
@@ -83,15 +76,10 @@ namespace ControlLibrary
     }
 
     /// <summary>
-    /// 選択項目を常に見える位置へ送るリスト
+    /// 設定画面のリスト
     /// </summary>
     public class UserListBox : ListBox
     {
-        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
-        {
-            base.OnSelectionChanged(e);
-            if (SelectedItem != null) ScrollIntoView(SelectedItem);
-        }
     }
 
     public class FontChangedEventArgs : EventArgs
@@ -162,7 +150,7 @@ namespace ControlLibrary
 
         private void SetArrow()
         {
-            Content = Direction switch { Dock.Right => "▶", Dock.Top => "▲", Dock.Bottom => "▼", _ => "◀" };
+            Content = Direction == Dock.Right ? "▶" : "◀";
         }
 
         /// <summary>
@@ -170,7 +158,6 @@ namespace ControlLibrary
         /// </summary>
         public async void on()
         {
-            if (!IsEnabled) return;
             Opacity = 0.5;
             await Task.Delay(150);
             Opacity = 1;
@@ -185,7 +172,6 @@ namespace ControlLibrary
         public CrossButton()
         {
             Content = "×";
-            ToolTip = "閉じる";
         }
     }
 }

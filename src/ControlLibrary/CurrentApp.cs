@@ -19,8 +19,6 @@ namespace ControlLibrary
         [DllImport("user32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
 
-        public CurrentApp() { }
-
         /// <summary>
         /// 最初のインスタンスなら true。既に動いていれば、activate の時はそのウインドウを前面にして false
         /// </summary>
@@ -60,8 +58,6 @@ namespace ControlLibrary
     public class MMFData
     {
         private MemoryMappedFile _mmf;
-
-        public MMFData() { }
 
         public void SetMMFData(string name, IntPtr hwnd)
         {

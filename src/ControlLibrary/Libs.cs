@@ -28,21 +28,15 @@ namespace ControlLibrary
         public static bool GetStoreLocal(string exePath, string packageId, out string localPath)
         {
             localPath = string.Empty;
-            // パッケージのアプリは WindowsApps フォルダから起動される
-            if (exePath.IndexOf(@"\WindowsApps\", StringComparison.OrdinalIgnoreCase) < 0) return false;
             int length = 0;
-            try
-            {
-                if (GetCurrentPackageFamilyName(ref length, null) == APPMODEL_ERROR_NO_PACKAGE) return false;
-                var name = new StringBuilder(length);
-                if (GetCurrentPackageFamilyName(ref length, name) != 0) return false;
-                string family = name.ToString();
-                if (!family.StartsWith(packageId, StringComparison.OrdinalIgnoreCase)) return false;
-                localPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                                         "Packages", family, "LocalState");
-                return true;
-            }
-            catch (EntryPointNotFoundException) { return false; }   // Windows 8 より前
+            if (GetCurrentPackageFamilyName(ref length, null) == APPMODEL_ERROR_NO_PACKAGE) return false;
+            var name = new StringBuilder(length);
+            if (GetCurrentPackageFamilyName(ref length, name) != 0) return false;
+            string family = name.ToString();
+            if (!family.StartsWith(packageId, StringComparison.OrdinalIgnoreCase)) return false;
+            localPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                                     "Packages", family, "LocalState");
+            return true;
         }
 
         /// <summary>

@@ -18,48 +18,25 @@ namespace ControlLibrary
     public static class MsgBox
     {
         /// <summary>
-        /// モーダルのメッセージボックス。field があればその中央、無ければオーナーの中央に出す
+        /// モーダルのメッセージボックス(OK のみ)。field があればその中央、無ければオーナーの中央に出す
         /// </summary>
-        public static MessageBoxResult Show(Window owner, string text, string caption, MessageBoxButton button, MessageBoxImage icon, Rect field = default)
+        public static void Show(Window owner, string text, string caption, MessageBoxButton button, MessageBoxImage icon, Rect field = default)
         {
-            var result = button == MessageBoxButton.YesNo ? MessageBoxResult.No : MessageBoxResult.Cancel;
-            if (button == MessageBoxButton.OK) result = MessageBoxResult.OK;
-
             var dlg = new Window
             {
                 Title = caption,
                 SizeToContent = SizeToContent.WidthAndHeight,
                 ResizeMode = ResizeMode.NoResize,
                 ShowInTaskbar = false,
-                WindowStartupLocation = owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Owner = owner,
             };
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 12, 0, 0) };
-            void AddButton(string label, MessageBoxResult value, bool isDefault, bool isCancel)
-            {
-                var b = new Button { Content = label, MinWidth = 80, Margin = new Thickness(4, 0, 0, 0), IsDefault = isDefault, IsCancel = isCancel };
-                b.Click += (s, e) => { result = value; dlg.Close(); };
-                buttons.Children.Add(b);
-            }
-            switch (button)
-            {
-                case MessageBoxButton.OK:
-                    AddButton("OK", MessageBoxResult.OK, true, true); break;
-                case MessageBoxButton.OKCancel:
-                    AddButton("OK", MessageBoxResult.OK, true, false);
-                    AddButton("キャンセル", MessageBoxResult.Cancel, false, true); break;
-                case MessageBoxButton.YesNo:
-                    AddButton("はい", MessageBoxResult.Yes, true, false);
-                    AddButton("いいえ", MessageBoxResult.No, false, true); break;
-                case MessageBoxButton.YesNoCancel:
-                    AddButton("はい", MessageBoxResult.Yes, true, false);
-                    AddButton("いいえ", MessageBoxResult.No, false, false);
-                    AddButton("キャンセル", MessageBoxResult.Cancel, false, true); break;
-            }
+            var ok = new Button { Content = "OK", MinWidth = 80, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 12, 0, 0), IsDefault = true, IsCancel = true };
+            ok.Click += (s, e) => dlg.Close();
 
             var body = new DockPanel { Margin = new Thickness(16) };
-            DockPanel.SetDock(buttons, Dock.Bottom);
-            body.Children.Add(buttons);
+            DockPanel.SetDock(ok, Dock.Bottom);
+            body.Children.Add(ok);
             var image = IconImage(icon);
             if (image != null)
             {
@@ -72,7 +49,6 @@ namespace ControlLibrary
 
             CenterOnField(dlg, field);
             dlg.ShowDialog();
-            return result;
         }
 
         /// <summary>
@@ -95,7 +71,6 @@ namespace ControlLibrary
             {
                 MessageBoxImage.Error => SystemIcons.Error,
                 MessageBoxImage.Warning => SystemIcons.Warning,
-                MessageBoxImage.Question => SystemIcons.Question,
                 MessageBoxImage.Information => SystemIcons.Information,
                 _ => null,
             };

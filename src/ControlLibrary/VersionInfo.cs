@@ -16,10 +16,7 @@ namespace ControlLibrary
     {
         public VersionInfo(Assembly asm)
         {
-            var name = asm.GetName();
-            Version = name.Version ?? new Version();
-            Title = asm.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? name.Name;
-            Copyright = asm.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright ?? string.Empty;
+            Version = asm.GetName().Version ?? new Version();
         }
 
         public string Title { get; set; }
@@ -45,7 +42,7 @@ namespace ControlLibrary
         }
 
         /// <summary>
-        /// モーダルで表示する。owner が null ならウインドウハンドル hwndOwner をオーナーにする
+        /// モーダルで表示する。ウインドウハンドル hwndOwner をオーナーにする
         /// </summary>
         public void Show3(IntPtr hwndOwner, Window owner)
         {
@@ -78,8 +75,7 @@ namespace ControlLibrary
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
             };
             ok.Click += (s, e) => dlg.Close();
-            if (owner != null) dlg.Owner = owner;
-            else new WindowInteropHelper(dlg).Owner = hwndOwner;
+            new WindowInteropHelper(dlg).Owner = hwndOwner;
             MsgBox.CenterOnField(dlg, _info.Field);
             dlg.ShowDialog();
         }

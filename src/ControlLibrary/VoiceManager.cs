@@ -18,8 +18,6 @@ namespace ControlLibrary
 
         public event EventHandler<ListenArgs> EventRecognition;
 
-        public VoiceManager() { }
-
         /// <summary>認識エンジンがある</summary>
         public bool Enable { get { return _engine != null; } }
 

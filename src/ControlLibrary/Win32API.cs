@@ -83,8 +83,6 @@ namespace ControlLibrary
         private const int HTCAPTION = 2;
         private const uint MONITOR_DEFAULTTONULL = 0;
         private const uint MONITOR_DEFAULTTONEAREST = 2;
-        private const int SW_SHOWNORMAL = 1;
-        private const int SW_SHOWMINIMIZED = 2;
 
         [StructLayout(LayoutKind.Sequential)]
         private struct RECT { public int left, top, right, bottom; }
@@ -115,8 +113,7 @@ namespace ControlLibrary
 
         public static bool SetProcessDpiAwarenessContext(DpiAwarenessContext ctx)
         {
-            try { return _SetProcessDpiAwarenessContext(new IntPtr((int)ctx)); }
-            catch (EntryPointNotFoundException) { return false; }   // Windows 10 1703 より前
+            return _SetProcessDpiAwarenessContext(new IntPtr((int)ctx));
         }
 
         public static IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex)
@@ -198,7 +195,6 @@ namespace ControlLibrary
 
             wp.length = Marshal.SizeOf<WINDOWPLACEMENT>();
             wp.flags = 0;
-            if (wp.showCmd == SW_SHOWMINIMIZED) wp.showCmd = SW_SHOWNORMAL;
             SetWindowPlacement(hwnd, ref wp);
         }
 

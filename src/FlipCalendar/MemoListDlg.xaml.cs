@@ -134,7 +134,8 @@ namespace FlipCalendar
 			{
 				return;
 			}
-			SystemMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
+			SystemMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom;
+			SystemMenu.CustomPopupPlacementCallback = placePopup;
 			SystemMenu.PlacementTarget = this;
 			SystemMenu.IsOpen = true;
 		}

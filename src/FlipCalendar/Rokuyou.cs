@@ -22,8 +22,6 @@ namespace FlipCalendar
         private const double SynodicMonth = 29.530588861;
         private const double JstOffset = 9.0 / 24.0;
 
-        public Rokuyou() { }
-
         /// <summary>
         /// 六曜を返し、sekki にその日の二十四節気(無ければ "")を返す。範囲外は両方 ""
         /// </summary>

@@ -343,7 +343,8 @@ namespace FlipCalendar
         {
             if (SystemMenu == null)
                 return;
-            SystemMenu.Placement = PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
+            SystemMenu.Placement = PlacementMode.Custom;
+            SystemMenu.CustomPopupPlacementCallback = placePopup;
             SystemMenu.PlacementTarget = this;
             SystemMenu.IsOpen = true;
         }

@@ -85,7 +85,8 @@ namespace FlipCalendar {
             if (SystemMenu is null)
                 return;
 
-            SystemMenu.Placement = PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
+            SystemMenu.Placement = PlacementMode.Custom;
+            SystemMenu.CustomPopupPlacementCallback = placePopup;
             SystemMenu.PlacementTarget = this;
             SystemMenu.IsOpen = true;   
         }

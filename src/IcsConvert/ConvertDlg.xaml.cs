@@ -148,7 +148,8 @@ namespace IcsConvert {
         private void ShowContextMenu()
         {
             if (null == SystemMenu) { return; }
-            SystemMenu.Placement = PlacementMode.Custom; SystemMenu.CustomPopupPlacementCallback = placePopup;
+            SystemMenu.Placement = PlacementMode.Custom;
+            SystemMenu.CustomPopupPlacementCallback = placePopup;
             SystemMenu.PlacementTarget = this;
             SystemMenu.IsOpen = true;
         }

@@ -4,6 +4,5 @@ namespace Emoji.Wpf
 {
     public class TextBlock : System.Windows.Controls.TextBlock
     {
-        public TextBlock() { }
     }
 }
