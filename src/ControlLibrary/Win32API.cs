@@ -67,7 +67,6 @@ namespace ControlLibrary
             SM_CXSCREEN = 0,
             SM_CYSCREEN = 1,
             SM_DIGITIZER = 94,
-            SM_MAXIMUMTOUCHES = 95,
         }
 
         public const int GWL_STYLE = -16;

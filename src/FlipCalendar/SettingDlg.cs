@@ -650,15 +650,12 @@ namespace FlipCalendar
             dialog.Boundary = this._Boundary;
             dialog.Owner = this;
             dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            // The colour previews are rebuilt after a change, because setToolTip draws with both
+            // The colour previews are rebuilt after OK, because setToolTip draws with both
             // the font and the boundary setting.
             if (dialog.ShowDialog().GetValueOrDefault())
             {
                 this._strFontName = dialog.fontName;
-                if (dialog.Boundary != this._Boundary)
-                {
-                    this._Boundary = dialog.Boundary;
-                }
+                this._Boundary = dialog.Boundary;
                 PreviewColor();
             }
         }

@@ -83,8 +83,7 @@ namespace FlipCalendar
                 // right when the page rolls over to a new day.
                 if(1==i && ControlLibrary.Libs.GetText(out string s, array[i], @"""days"">", "日")) {
                     DateTime td = DateConv(s);
-                    // Local must already exist here, because GetData creates it before calling
-                    // this.
+                    // Local is the new data made above.
                     if(td != Local.vDays[0].date) {
                         foreach(var d in Local.vDays) {
                             d.date  = td;
