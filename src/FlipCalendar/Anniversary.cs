@@ -23,10 +23,8 @@ namespace FlipCalendar
             DayType aDay = s_vHolidays.Find(n => date.Year == n.nYear );
             if (null == aDay)
             {
-                if (!await Request(date.Year))
-                {
-                    return false;
-                }
+                // A failed fetch may have loaded the built-in list, so the day is still looked up.
+                await Request(date.Year);
             }
             // Days not in the list are not holidays; only named or red-marked days are stored.
             aDay = s_vHolidays.Find(n => date.Year == n.nYear && date.Month == n.nMonth && date.Day == n.nDay);

@@ -43,7 +43,8 @@ namespace FlipCalendar {
 		public void Update()
 		{
 			string message = string.Empty;
-			for (int i = 0; i < _message.Length; i += xMaxCell)
+			// An empty message still has one page, so text typed into its boxes is read back.
+			for (int i = 0; i == 0 || i < _message.Length; i += xMaxCell)
 			{
 				if (i == s_nIndex)
 				{
@@ -123,11 +124,6 @@ namespace FlipCalendar {
 			{
 				s_nIndex = 0;
 			}
-			if (_message.Length == 0)
-			{
-				return;
-			}
-
 			string message = getPageText();
 
 			for (int i = 0; i < xMaxCell; i++)

@@ -169,8 +169,8 @@ namespace FlipCalendar
                 }
             };
             // The year-month label toggles a calendar popup that opens in year view. If the year
-            // text is not numeric, the last accepted Year is used. The popup's month comes from
-            // the spinner, so it must hold 1–12 for the DateTime constructor.
+            // text is not a year from 1 to 9999, the last accepted Year is used. The popup's month
+            // comes from the spinner, so it must hold 1–12 for the DateTime constructor.
             lblYM.MouseDown += (s, e) =>
             {
                 if(YMpopup.IsOpen)
@@ -180,7 +180,7 @@ namespace FlipCalendar
                 else
                 {
                     int nYear;
-                    if (!int.TryParse(textYear.Text, out nYear))
+                    if (!int.TryParse(textYear.Text, out nYear) || nYear < 1 || 9999 < nYear)
                         nYear = Year;
                     int nMonth = decimal.ToInt32(textMonth.MyValue);
                     YMsel.DisplayMode = CalendarMode.Year;

@@ -461,7 +461,7 @@ namespace FlipCalendar
             PlaceCode.Clear();
             var     uri     = new Uri("pack://application:,,,/Resources/WeatherCode.xml");
             try{
-                using(var reader = XmlReader.Create(Application.GetResourceStream(uri).Stream)) {
+                using(var reader = XmlReader.Create(Application.GetResourceStream(uri).Stream, new XmlReaderSettings { CloseInput = true })) {
                     while(reader.Read()) {
                         if(reader.NodeType == XmlNodeType.Element && "Data" == reader.Name && reader.NodeType != XmlNodeType.EndElement) {
                             PlaceCode.Add(GetPlaceCode(reader));

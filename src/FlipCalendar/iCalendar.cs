@@ -107,6 +107,7 @@ namespace FlipCalendar
 					bool is_sTime = false;
 					bool is_eTime = false;
 					bool is_Ver = false;
+					bool is_Alarm = false;
 					DateTime sTime = DateTime.Now, eTime = DateTime.Now;
 					string sum = string.Empty, desc = string.Empty;
 
@@ -127,6 +128,9 @@ namespace FlipCalendar
 						if (is_Event || BeginVEV == line)
 						{
 							is_Event = true;
+							// アラーム内の SUMMARY/DESCRIPTION は予定のものではない
+							if (BeginVAL == line) is_Alarm = true;
+							if (EndVAL == line) is_Alarm = false;
 							// 開始日時
 							if (!is_sTime && 0 <= line.IndexOf(DTStart))
 							{
@@ -144,9 +148,9 @@ namespace FlipCalendar
 								if (DateParse(Split(line), out et)) eTime = et; // 異常値を無視します。
 							}
 							// 件名
-							if (0 <= line.IndexOf(Summary)) sum = Split(line);
+							if (!is_Alarm && 0 <= line.IndexOf(Summary)) sum = Split(line);
 							// 詳細
-							if (0 <= line.IndexOf(Descript)) desc = Split(line).Replace("\\n", "\n");
+							if (!is_Alarm && 0 <= line.IndexOf(Descript)) desc = Split(line).Replace("\\n", "\n");
 							// 詳細終了時
 							if (EndVEV == line)
 							{
@@ -223,6 +227,8 @@ namespace FlipCalendar
 		private const string Summary	= "SUMMARY:";            // 概要
 		private const string Transp	    = "TRANSP:OPAQUE";         // 取り扱い：空き時間明示ユーザー
 		private const string EndVEV		= "END:VEVENT";            // 終了予定
+		private const string BeginVAL	= "BEGIN:VALARM";            // 開始アラーム
+		private const string EndVAL		= "END:VALARM";            // 終了アラーム
 
 		private const string EndVCL		= "END:VCALENDAR";            // 終了
 

@@ -85,10 +85,10 @@ namespace FlipCtrl {
                 if (59 == tellerM) { tellerM = 0; if (23 == tellerH) { tellerH = 0; NextDay?.Invoke(this, new EventArgs()); } else { tellerH++; } }
                 else { tellerM++; }
                 // The counted values are overwritten by the real time so drift or missed ticks
-                // never build up.
+                // never build up. An hour that went back means midnight passed between ticks.
                 if (tellerS != DateTime.Now.Second) { tellerS = DateTime.Now.Second; }
                 if (tellerM != DateTime.Now.Minute) { tellerM = DateTime.Now.Minute; }
-                if (tellerH != DateTime.Now.Hour) { tellerH = DateTime.Now.Hour; }
+                if (tellerH != DateTime.Now.Hour) { if (DateTime.Now.Hour < tellerH) { NextDay?.Invoke(this, new EventArgs()); } tellerH = DateTime.Now.Hour; }
                 if (IntervalMode.Second == _timerMode && true == _bTrigger)
                 {
                     // Minute mode ticks every 59,988 ms, 12 ms short of a minute, to land just

@@ -84,8 +84,8 @@ namespace FlipCtrl
             Width = 110 * rate;
             Height = 96 * rate;
             // Pushes the flap's second text down by half the tile height (48 at rate 1), so it
-            // shows the lower half of its glyphs.
-            flipHigh.Y = Height / 2;
+            // shows the lower half of its glyphs; the lucky-day layout does not shift it.
+            flipHigh.Y = _FlipType ? Height / 2 : 0;
             memo1.Width = memo1.Height = memo2.Width = memo2.Height = 10 * rate;
             week1.X1 = 24 * rate;
             week1.X2 = week1.X1 + (20 * rate);
@@ -208,6 +208,7 @@ namespace FlipCtrl
             // tile. FillBehavior Stop returns it to ScaleY 1 afterwards.
             if (Resources["Storyboard1"] is System.Windows.Media.Animation.Storyboard story)
             {
+                story.Completed -= FlipCompleted;
                 story.Completed += FlipCompleted;
                 story.Begin();
             }

@@ -279,9 +279,8 @@ namespace IcsConvert {
                 { return false; }
 
                 iCalendar ic = new iCalendar();
-                // Writes IcsCollection, all rows, not vDataList; the selection made in Select is
-                // used only for the empty check and the sort.
-                if (ic.Write(dlg.FileName, IcsCollection) is false)
+                // Writes vDataList, the rows chosen in Select, sorted by start time.
+                if (ic.Write(dlg.FileName, new ObservableCollection<MyData>(vDataList)) is false)
                 {
                     MsgBox.Show(this, ic.Message, FlipCalendar.App.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                     return false;

@@ -99,9 +99,9 @@ internal sealed class Settings : ViewModelBase
             using (RegistryKey cur = Registry.CurrentUser.OpenSubKey(_oldApp))
             {
                 // Booleans were stored as DWORD numbers, so the value is cast to int and any
-                // non-zero counts as true.
-                SecDisplay = (int)cur.GetValue("SecDisplay", SecDisplay) != 0 ;
-                OverDays = (int)cur.GetValue("OverDays", OverDays) != 0;
+                // non-zero counts as true; a missing one falls back to the current value as 1 or 0.
+                SecDisplay = (int)cur.GetValue("SecDisplay", SecDisplay ? 1 : 0) != 0 ;
+                OverDays = (int)cur.GetValue("OverDays", OverDays ? 1 : 0) != 0;
                 // Colours were stored as names; ConvertColor gets the fallback colour for a name
                 // it cannot use.
                 TextColor = ColorData.ConvertColor((string)cur.GetValue("TextColor", "Gold"), Colors.Gold);
@@ -119,12 +119,12 @@ internal sealed class Settings : ViewModelBase
                 Angle = (int)cur.GetValue("Angle", Angle);
                 PointX = (int)cur.GetValue("PointX", PointX);
                 PointY = (int)cur.GetValue("PointY", PointY);
-                DispAngle = (int)cur.GetValue("DispAngle", DispAngle) != 0;
+                DispAngle = (int)cur.GetValue("DispAngle", DispAngle ? 1 : 0) != 0;
                 // Only these two dialog positions came from the registry; MainWindow and Win6Hour
                 // keep their defaults.
                 MemoDlg = (string)cur.GetValue("MemoDlg", MemoDlg);
                 SettingDlg = (string)cur.GetValue("SettingDlg", SettingDlg);
-                DispZoom = (int)cur.GetValue("DispZoom", DispZoom) != 0;
+                DispZoom = (int)cur.GetValue("DispZoom", DispZoom ? 1 : 0) != 0;
             }
         }
         catch
