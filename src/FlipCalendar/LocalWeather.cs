@@ -82,7 +82,7 @@ namespace FlipCalendar
           disable = true,
         });
       }
-      forecast = "---";
+      forecast = WeatherData.NO_VALUE;
     }
 
     public WEATHER6HOUR get6Hour(int h)

@@ -267,20 +267,20 @@ namespace FlipCalendar
                 if (Properties.Settings.Default.SubWindow) {
                     Properties.Settings.Default.SubWindow = false;
                     MsgBox.Show(this, "シングルディスプレイモードに設定しました", Title,
-                        MessageBoxButton.OK, MessageBoxImage.Information, new Rect(App._Transl.X, App._Transl.Y, 770, 762));
+                        MessageBoxButton.OK, MessageBoxImage.Information, new Rect(App._Transl.X, App._Transl.Y, App.CALENDAR_WIDTH, App.CALENDAR_HEIGHT));
                 } else {
                     // Multi-display mode is only saved here, and it takes effect on the next
                     // start.
                     Properties.Settings.Default.SubWindow = true;
                     MsgBox.Show(this, "マルチディスプレイモードに設定しました\n次回の起動で有効になります", Title,
-                        MessageBoxButton.OK, MessageBoxImage.Information, new Rect(App._Transl.X, App._Transl.Y, 770, 762));
+                        MessageBoxButton.OK, MessageBoxImage.Information, new Rect(App._Transl.X, App._Transl.Y, App.CALENDAR_WIDTH, App.CALENDAR_HEIGHT));
                 }
                 break;
             case Key.W:
                 // Weather cannot be toggled once a network error has been flagged.
                 if (WebData.Error) {
                     MsgBox.Show(this, "ネットワークの接続に失敗しました", Title,
-                        MessageBoxButton.OK, MessageBoxImage.Error, new Rect(App._Transl.X, App._Transl.Y, 770, 762));
+                        MessageBoxButton.OK, MessageBoxImage.Error, new Rect(App._Transl.X, App._Transl.Y, App.CALENDAR_WIDTH, App.CALENDAR_HEIGHT));
                     break;
                 }
                 App.Weather.Disp = !App.Weather.Disp;

@@ -320,7 +320,7 @@ namespace FlipCalendar
         //
         private void Move_Click(object sender, RoutedEventArgs e)
         {
-            ControlLibrary.Win32API.SendMessage(Handle, 0x0112, (IntPtr)0xF010, IntPtr.Zero); // WM_SYSCOMMAND, SC_MOVE
+            ControlLibrary.Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, (IntPtr)Win32API.SC_MOVE, IntPtr.Zero);
         }
         //
         private void Version_Click(object sender, RoutedEventArgs e)

@@ -44,12 +44,12 @@ namespace FlipCalendar
                     // PointX/PointY store the top-left of an unscaled 770x762 form, so adding half
                     // of that (385, 381) gives its centre, which stays fixed when the zoom
                     // changes.
-                    Point center = new Point(x + 385, y + 381); // 中央座
+                    Point center = new Point(x + App.CALENDAR_WIDTH / 2, y + App.CALENDAR_HEIGHT / 2); // 中央座
                     double rate = Properties.Settings.Default.DispRate / 100.0;
                     // At DispRate 150 the form is 1155x1143 and is placed so its centre matches
                     // the unscaled one; for a centre at (500,500) the left edge is 500-577.5.
-                    double w = 770 * rate;
-                    double h = 762 * rate;
+                    double w = App.CALENDAR_WIDTH * rate;
+                    double h = App.CALENDAR_HEIGHT * rate;
                     double left = center.X - w / 2;
                     double top = center.Y - h / 2;
 
@@ -186,14 +186,14 @@ namespace FlipCalendar
             double pos = App._Rotate.Angle;
             // The bounding box of the scaled form rotated about its centre gives the space the
             // window needs; at 45 degrees and scale 1 that is about 1083x1083.
-            Rect r = new Rect(0, 0, 770 * rate, 762 * rate);
+            Rect r = new Rect(0, 0, App.CALENDAR_WIDTH * rate, App.CALENDAR_HEIGHT * rate);
             RotateTransform rt = new RotateTransform(pos, r.Width / 2, r.Height / 2);
             Rect wct = Rect.Transform(r, rt.Value);
 
             // Rotation and scale move the control, so the translation shifts it back by half the
             // growth over the unscaled 770x762 size.
-            App._Transl.X = (wct.Width - 770) / 2;
-            App._Transl.Y = (wct.Height - 762) / 2;
+            App._Transl.X = (wct.Width - App.CALENDAR_WIDTH) / 2;
+            App._Transl.Y = (wct.Height - App.CALENDAR_HEIGHT) / 2;
 
             // A margin of 110 by 96 units, scaled with the form, is added around the rotated box.
             CalendarWindow.Width = wct.Width + 110 * rate;
@@ -211,20 +211,19 @@ namespace FlipCalendar
             {
                 double rate = App._Scale.ScaleX;
                 Point wp = new Point(Left, Top);
-                double w = 770 * rate;
-                double h = 762 * rate;
+                double w = App.CALENDAR_WIDTH * rate;
+                double h = App.CALENDAR_HEIGHT * rate;
                 Point center = new Point(wp.X + w / 2, wp.Y + h / 2);
 
-                Properties.Settings.Default.PointX = (int)(center.X - 385);                             // メインメニューの座標を保存
-                Properties.Settings.Default.PointY = (int)(center.Y - 381);
+                Properties.Settings.Default.PointX = (int)(center.X - App.CALENDAR_WIDTH / 2);                             // メインメニューの座標を保存
+                Properties.Settings.Default.PointY = (int)(center.Y - App.CALENDAR_HEIGHT / 2);
             }
             Properties.Settings.Default.MainWindow = Win32API.GetWindowPosition(this);
         }
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            // 0x104 is WM_SYSKEYDOWN and 115 is the F4 virtual key (VK_F4); marking it handled
-            // blocks Alt+F4, as the main window does.
-            if(0x104 == msg && 115 == wParam.ToInt32())
+            // Marking Alt+F4 handled blocks it, as the main window does.
+            if(Win32API.WM_SYSKEYDOWN == msg && Win32API.VK_F4 == wParam.ToInt32())
             {
                 handled = true;
             }

@@ -38,10 +38,10 @@ namespace FlipCalendar {
             SourceInitialized += new EventHandler((s, e) => {
                 // Clear the minimize and maximize boxes from GWL_STYLE. This runs in
                 // SourceInitialized because the window handle does not exist before that.
-                uint flgWindow = (uint)Win32API.GetWindowLongPtr(Handle, -16);//GWL_STYLE
+                uint flgWindow = (uint)Win32API.GetWindowLongPtr(Handle, Win32API.GWL_STYLE);
                 flgWindow &= ~0x00020000u;//WS_MINIMIZEBOX
                 flgWindow &= ~0x00010000u;//WS_MAXIMIZEBOX
-                Win32API.SetWindowLongPtr(Handle, -16, flgWindow);
+                Win32API.SetWindowLongPtr(Handle, Win32API.GWL_STYLE, flgWindow);
             });
         }
 
@@ -58,10 +58,10 @@ namespace FlipCalendar {
             boundBox.IsChecked = !Boundary;
         }
         private void Move_Click(object sender, RoutedEventArgs e) {
-            Win32API.SendMessage(Handle, 0x0112u /*WM_SYSCOMMAND*/, new IntPtr(0xF010) /*SC_MOVE*/, IntPtr.Zero);
+            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(Win32API.SC_MOVE), IntPtr.Zero);
         }
         private void Size_Click(object sender, RoutedEventArgs e) {
-            Win32API.SendMessage(Handle, 0x0112u /*WM_SYSCOMMAND*/, new IntPtr(0xF000) /*SC_SIZE*/, IntPtr.Zero);
+            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(Win32API.SC_SIZE), IntPtr.Zero);
         }
         private void Close_Click(object sender, RoutedEventArgs e) {
             Close();

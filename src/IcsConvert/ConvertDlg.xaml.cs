@@ -95,10 +95,10 @@ namespace IcsConvert {
             {
                 // Clears the minimize and maximize boxes from the window style once the handle
                 // exists; SourceInitialized is the first point where Handle is valid.
-                uint dwStyle = (uint)Win32API.GetWindowLongPtr(Handle, -16);      // GWL_STYLE
+                uint dwStyle = (uint)Win32API.GetWindowLongPtr(Handle, Win32API.GWL_STYLE);
                 dwStyle &= ~0x00020000u;                                          // WS_MINIMIZEBOX
                 dwStyle &= ~0x00010000u;                                          // WS_MAXIMIZEBOX
-                Win32API.SetWindowLongPtr(Handle, -16, dwStyle);
+                Win32API.SetWindowLongPtr(Handle, Win32API.GWL_STYLE, dwStyle);
             };
         }
         private void ConvertDlg_Loaded(object sender, RoutedEventArgs e)
@@ -128,11 +128,11 @@ namespace IcsConvert {
         #region パラパラ暦ダイアログのタイトルバーマウス操作
         private void Move_Click(object sender, RoutedEventArgs e)
         {
-            Win32API.SendMessage(Handle, 0x0112u, new IntPtr(0xF010), IntPtr.Zero);    // WM_SYSCOMMAND, SC_MOVE
+            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(Win32API.SC_MOVE), IntPtr.Zero);
         }
         private void Size_Click(object sender, RoutedEventArgs e)
         {
-            Win32API.SendMessage(Handle, 0x0112u, new IntPtr(0xF000), IntPtr.Zero);    // WM_SYSCOMMAND, SC_SIZE
+            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(Win32API.SC_SIZE), IntPtr.Zero);
         }
         private void Close_Click(object sender, RoutedEventArgs e)
         {
