@@ -326,7 +326,6 @@ namespace FlipCalendar
         private void VListen_EventRecognition(object sender, ListenArgs e)
         {
             int wk = VListen.SearchCmd(e.Text);
-            Window parent = Application.Current.MainWindow;
             string text = e.Text;
             if (!VTalk.Talk && 0 < wk)
                 if (wk <= 20 || wk == 70 || wk == 71 || wk == 72)

@@ -403,7 +403,7 @@ namespace FlipCalendar
                 }
                 if(Properties.Settings.Default.DispAngle) {
                     // The angle is rounded to a whole degree.
-                    App._Rotate.Angle = (double)Math.Round(angle);
+                    App._Rotate.Angle = Math.Round(angle);
                 }
                 InfomationDisplay(angle);
 

@@ -40,7 +40,7 @@ namespace FlipCalendar
 			popupColor.Closed += new EventHandler(popupColor_Closed);
 
 			// 絵文字
-			emojiPicker.Picked += (o, e) => { ((System.Windows.Controls.RichTextBox)textBox1).CaretPosition.InsertTextInRun(e.Emoji); };
+			emojiPicker.Picked += (o, e) => { textBox1.CaretPosition.InsertTextInRun(e.Emoji); };
 
 			// このウインドウ初期表示時
 			SourceInitialized += (s, e) =>
@@ -135,7 +135,7 @@ namespace FlipCalendar
 		// 保存
 		private void button1_Click(object sender, RoutedEventArgs e)
         {
-			xData.strMemo = textBox1.Text.TrimEnd(Array.Empty<char>());
+			xData.strMemo = textBox1.Text.TrimEnd();
 			// An alarm written as A{...} must hold a parsable time or saving is refused.
 			var n = xData.strMemo.IndexOf("A{");
 			if (0 <= n)
@@ -149,8 +149,7 @@ namespace FlipCalendar
 					temp = xData.strMemo.Substring(n, m - n);
 				}
 
-				if (DateTime.TryParse(temp, out var _)) {}
-				else
+				if (!DateTime.TryParse(temp, out _))
                 {
 					MsgBox.Show(this, "アラームの時間指定が誤りです\n例えば、12時0分は A{12:00}です", Title, MessageBoxButton.OK, MessageBoxImage.Warning);
 					return;
@@ -166,7 +165,7 @@ namespace FlipCalendar
 		{
 			// The memo text is copied out before the colour popup opens so the colour control
 			// works on the current text.
-			xData.strMemo = textBox1.Text.TrimEnd(Array.Empty<char>());
+			xData.strMemo = textBox1.Text.TrimEnd();
 			popupColor.IsOpen = true;
 		}
 

@@ -288,10 +288,10 @@ namespace FlipCalendar
             {
                 Weather.DataContext = new
                 {
-                    InputBack = (SolidColorBrush)Brushes.White,
+                    InputBack = Brushes.White,
                     ListBack = (SolidColorBrush)new BrushConverter().ConvertFrom("#252526"),
-                    Forecast = (Color)Colors.White,
-                    ListText = (Color)Colors.Cyan,
+                    Forecast = Colors.White,
+                    ListText = Colors.Cyan,
                 };
                 Resources["ControlLightColor"] = Color.FromRgb(0x30, 0x30, 0x30);
             }
@@ -299,10 +299,10 @@ namespace FlipCalendar
             {
                 Weather.DataContext = new
                 {
-                    InputBack = (SolidColorBrush)Brushes.Black,
-                    ListBack = (SolidColorBrush)Brushes.White,
-                    Forecast = (Color)Colors.Black,
-                    ListText = (Color)Colors.Blue,
+                    InputBack = Brushes.Black,
+                    ListBack = Brushes.White,
+                    Forecast = Colors.Black,
+                    ListText = Colors.Blue,
                 };
                 Resources["ControlLightColor"] = Colors.White;
             }
@@ -722,7 +722,7 @@ namespace FlipCalendar
             bool bOn = ((MicMode)Message.DataContext).Listen;
             ToolTip toolTip = new ToolTip();
             toolTip.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
-            toolTip.Content = (bOn) ? "マイク:On" : "マイク:Off"; ;
+            toolTip.Content = (bOn) ? "マイク:On" : "マイク:Off";
             btnLisen.ToolTip = toolTip;
             //
             lisen.Source = FindResource(bOn ? "MicOn" : "MicOff") as BitmapImage;

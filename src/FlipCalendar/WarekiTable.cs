@@ -190,9 +190,9 @@ namespace FlipCalendar
                   if (0 <= temp.IndexOf('/', idx))
                   {
                     idx = temp.IndexOf('/', idx);
-                    if (int.TryParse(temp.Substring(0, idx), out year) && int.TryParse(temp.Substring(idx + 1), out day))
+                    if (int.TryParse(temp.Substring(0, idx), out month) && int.TryParse(temp.Substring(idx + 1), out day))
                     {
-                      data.start = year * 100 + day;
+                      data.start = month * 100 + day;
                     }
                   }
                 }

@@ -40,13 +40,13 @@ namespace FlipCtrl {
         }
         private void FlipClock_Loaded(object sender, RoutedEventArgs e)
         {
-            FlipSeconds.Text1 = FlipSeconds.Text2 = string.Format("{0:00}", (object)DateTime.Now.Second);
-            FlipMinutes.Text1 = FlipMinutes.Text2 = string.Format("{0:00}", (object)DateTime.Now.Minute);
-            FlipHours.Text1 = FlipHours.Text2 = string.Format("{0,2}", (object)DateTime.Now.Hour);
+            FlipSeconds.Text1 = FlipSeconds.Text2 = string.Format("{0:00}", DateTime.Now.Second);
+            FlipMinutes.Text1 = FlipMinutes.Text2 = string.Format("{0:00}", DateTime.Now.Minute);
+            FlipHours.Text1 = FlipHours.Text2 = string.Format("{0,2}", DateTime.Now.Hour);
             _timerMode = IntervalMode.Second;
             // Ticks slightly under one second, 998 ms, so timer lag does not skip a displayed
             // second.
-            _timer.Interval = new TimeSpan(0, 0, 0, 0, (int)(998)); _timer.Tick += timer_Tick; _timer.Start();
+            _timer.Interval = new TimeSpan(0, 0, 0, 0, 998); _timer.Tick += timer_Tick; _timer.Start();
         }
 
         public void DisplaySecond(bool disp)
@@ -59,7 +59,7 @@ namespace FlipCtrl {
             {
                 // 秒表示を設定されたら直ちに次回から秒単位で表示する。
                 if (IntervalMode.Second == _timerMode) { return; }
-                _timer.Stop(); _timerMode = IntervalMode.Second; tellerS = -1; _timer.Interval = new TimeSpan(0, 0, 0, 0, (int)(998)); _timer.Start();
+                _timer.Stop(); _timerMode = IntervalMode.Second; tellerS = -1; _timer.Interval = new TimeSpan(0, 0, 0, 0, 998); _timer.Start();
             }
             else
             {
@@ -93,12 +93,12 @@ namespace FlipCtrl {
                 {
                     // Minute mode ticks every 59,988 ms, 12 ms short of a minute, to land just
                     // before the next rollover.
-                    _timer.Stop(); _timerMode = IntervalMode.Minute; _bTrigger = false; _timer.Interval = new TimeSpan(0, 0, 0, 0, (int)(1000 * 60 - 12)); _timer.Start();
+                    _timer.Stop(); _timerMode = IntervalMode.Minute; _bTrigger = false; _timer.Interval = new TimeSpan(0, 0, 0, 0, 1000 * 60 - 12); _timer.Start();
                 }
                 else if (IntervalMode.Minute == _timerMode && tellerS != 0)
                 {
                     // タイマーの遅延により秒がずれる事があるので秒単位表示に切り替える
-                    _timer.Stop(); _timerMode = IntervalMode.Second; _bTrigger = true; _timer.Interval = new TimeSpan(0, 0, 0, 0, (int)(998)); _timer.Start();
+                    _timer.Stop(); _timerMode = IntervalMode.Second; _bTrigger = true; _timer.Interval = new TimeSpan(0, 0, 0, 0, 998); _timer.Start();
                 }
             }
             else { tellerS++; }
@@ -132,9 +132,9 @@ namespace FlipCtrl {
             FlipMinutes.BoundType(FlipCalendar.Properties.Settings.Default.Boundary);
             FlipSeconds.BoundType(FlipCalendar.Properties.Settings.Default.Boundary);
             // After a boundary change every digit is redrawn, using the current counters.
-            FlipHours.Flip(string.Format("{0,2}", (object)tellerH), "");
-            FlipMinutes.Flip(string.Format("{0:00}", (object)tellerM), "");
-            FlipSeconds.Flip(string.Format("{0:00}", (object)tellerS), "");
+            FlipHours.Flip(string.Format("{0,2}", tellerH), "");
+            FlipMinutes.Flip(string.Format("{0:00}", tellerM), "");
+            FlipSeconds.Flip(string.Format("{0:00}", tellerS), "");
         }
         public void SetFont() 
         {

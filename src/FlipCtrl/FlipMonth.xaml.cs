@@ -241,7 +241,6 @@ namespace FlipCtrl
         }
         private void Update(int nMonth, int nYear = 0)
         {
-            bool rc;
             // Month.Flip is called only when the month really changes.
             if (s_nMonth != nMonth)
             {
@@ -274,12 +273,11 @@ namespace FlipCtrl
             }
             if (0 != nYearRequest)
             {
-                rc = false;
                 // Blocks the UI thread until the request finishes, so the week rows below are
-                // built after it completes. rc is assigned but never read.
+                // built after it completes.
                 Task.Run(async () =>
                 {
-                    rc = await Anniversary.Request(nYearRequest);
+                    await Anniversary.Request(nYearRequest);
                 }).Wait();
             }
             FlipWeek.s_nYear = nYear;
@@ -319,13 +317,13 @@ namespace FlipCtrl
                 Week6.Update(nDay, 0, nDays);
             }
 
-            btnToday.IsEnabled = (nYear != DateTime.Now.Year || s_nMonth != DateTime.Now.Month) ? true : false;
+            btnToday.IsEnabled = nYear != DateTime.Now.Year || s_nMonth != DateTime.Now.Month;
             // Years are kept within 1..9999, the range DateTime accepts. The buttons are disabled
             // at the ends so that new DateTime(nYear, month, 1) cannot throw.
             btnYearUp.IsEnabled = !(9999 == nYear);
             btnYearDn.IsEnabled = !(1 == nYear);
-            btnMonthUp.IsEnabled = ((9999 == nYear) && (12 == s_nMonth)) ? false : true;
-            btnMonthDn.IsEnabled = ((1 == nYear) && (1 == s_nMonth)) ? false : true;
+            btnMonthUp.IsEnabled = !((9999 == nYear) && (12 == s_nMonth));
+            btnMonthDn.IsEnabled = !((1 == nYear) && (1 == s_nMonth));
 
             ToolTip tip = new()
             {

@@ -37,11 +37,10 @@ namespace FlipCtrl
 			s_Year = after;
 
 			// 祝日
-			bool rc = false;
 			// Runs the request on a pool thread and blocks until the holidays for the new year are
 			// loaded, so later tile updates see them.
 			Task.Run(async () => {
-				rc = await Anniversary.Request(s_Year);
+				await Anniversary.Request(s_Year);
 			}).Wait();
 
 			ToolTip tip = new ToolTip

@@ -19,15 +19,15 @@ namespace IcsConvert {
     /// <summary>
     /// ConvertDlg
     /// </summary>
-    public partial class ConvertDlg : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class ConvertDlg : System.Windows.Window {
         
         #region 入出力
         /// <summary>
         /// Column header currently sorted and its arrow adorner; both stay null until the first
         /// header click, and the adorner is removed from this header before a new one is set.
         /// </summary>
-        private GridViewColumnHeader? _CurSortCol = null;
-        private SortAdorner? _CurAdorner = null;
+        private GridViewColumnHeader _CurSortCol = null;
+        private SortAdorner _CurAdorner = null;
         /// <summary>
         /// Set by PreImport or PreExport before the dialog is shown; it picks the background, the
         /// mode label and whether OK writes a file or only returns the selection.
@@ -75,9 +75,9 @@ namespace IcsConvert {
         #region Window関連処理
         private nint Handle
         {
-            get { return new WindowInteropHelper((System.Windows.Window)this).Handle; }
+            get { return new WindowInteropHelper(this).Handle; }
         }
-        private System.Windows.Controls.ContextMenu? SystemMenu
+        private System.Windows.Controls.ContextMenu SystemMenu
         {
             get { return Resources["systemMenu"] as System.Windows.Controls.ContextMenu; }
         }
@@ -117,7 +117,7 @@ namespace IcsConvert {
             // Every entry starts checked, so pressing OK straight away takes all rows.
             foreach (var item in IcsCollection) { item.IsSelected = true; }
 
-            System.Windows.Controls.ToolTip? toolTip = new System.Windows.Controls.ToolTip();
+            System.Windows.Controls.ToolTip toolTip = new System.Windows.Controls.ToolTip();
             toolTip.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;
             toolTip.Content = "Shift/Ctrlで複数選択\nF7:全選択/F8:解除";
             Icslist.ToolTip = toolTip;
@@ -197,7 +197,7 @@ namespace IcsConvert {
             Title = file;
 
             iCalendar ic = new iCalendar();
-            List<iCalendar.Data>? d;
+            List<iCalendar.Data> d;
             // On a read failure the reader's message is kept for the caller and nothing is added
             // to the list.
             if (ic.Read(file, out d) is false)
@@ -263,9 +263,8 @@ namespace IcsConvert {
                 MsgBox.Show(this, "データが選択されていません", FlipCalendar.App.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
             }
-            // CompareTo on DateTime already returns an int; the sort is by full start time, not by
-            // the displayed date column.
-            vDataList.Sort((a, b) => { return (int)(a.rowData.STime.CompareTo(b.rowData.STime)); });
+            // The sort is by full start time, not by the displayed date column.
+            vDataList.Sort((a, b) => { return a.rowData.STime.CompareTo(b.rowData.STime); });
             return true;
         }
         private bool Export()
@@ -385,7 +384,7 @@ namespace IcsConvert {
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
             if (null == Icslist.SelectedItem) { return; }
-            CheckBox? a = sender as CheckBox;
+            CheckBox a = sender as CheckBox;
             if (null == a) { return; }
 
             bool f = false;
