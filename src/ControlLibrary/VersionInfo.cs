@@ -44,7 +44,7 @@ namespace ControlLibrary
         /// <summary>
         /// モーダルで表示する。ウインドウハンドル hwndOwner をオーナーにする
         /// </summary>
-        public void Show3(IntPtr hwndOwner, Window owner)
+        public void ShowDialog(IntPtr hwndOwner, Window owner)
         {
             var link = new Hyperlink(new Run(_info.VectorUrl)) { NavigateUri = new Uri(_info.VectorUrl) };
             link.RequestNavigate += (s, e) =>

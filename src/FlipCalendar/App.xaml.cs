@@ -717,7 +717,7 @@ namespace FlipCalendar
             VerInfo.IconImage = new BitmapImage(new Uri(_moduleIcon));
             VerInfo.Field = rect;
             var wkd = new AboutDialog(VerInfo);
-            wkd.Show3(hwnd, null);
+            wkd.ShowDialog(hwnd, null);
         }
         #endregion
 

@@ -47,9 +47,9 @@ namespace FlipCalendar
 			{
 				// Clears the maximize and minimize box style bits before restoring the saved
 				// position.
-				var thi2 = (uint)Win32API.GetWindowLongPtr(Handle, Win32API.GWL_STYLE);
-				thi2 = thi2 & ~0x00020000u & ~0x00010000u;   // 最小化・最大化ボタン無し
-				Win32API.SetWindowLongPtr(Handle, Win32API.GWL_STYLE, thi2);
+				var style = (uint)Win32API.GetWindowLongPtr(Handle, Win32API.GWL_STYLE);
+				style = style & ~0x00020000u & ~0x00010000u;   // 最小化・最大化ボタン無し
+				Win32API.SetWindowLongPtr(Handle, Win32API.GWL_STYLE, style);
 				Win32API.SetWindowPosition(Properties.Settings.Default.MemoDlg, this, true, false);
 			};
 

@@ -223,9 +223,9 @@ namespace FlipCalendar
 				// 編集モード
 				dialog.xTitle		= App.getDate(data.nDate);
 				dialog.xData		= data;
-				dialog.xTextColor	= FlipCtrl.FlipWeek.s_nColor4;
-				dialog.xBackColor	= FlipCtrl.FlipWeek.s_nColor6;
-				dialog.xWakuColor   = FlipCtrl.FlipWeek.s_nColor9;
+				dialog.xTextColor	= FlipCtrl.FlipWeek.s_nTextColor;
+				dialog.xBackColor	= FlipCtrl.FlipWeek.s_nBackColor;
+				dialog.xWakuColor   = FlipCtrl.FlipWeek.s_nOutline;
 				// 編集ダイアログ表示
 				if (false == dialog.ShowDialog())
 				{

@@ -609,9 +609,9 @@ namespace FlipCalendar
         // フォント設定
         private void btnFont_Click(object sender, RoutedEventArgs e)
         {
-            Color crf1 = FlipWeek.s_nColor4;
-            Color crf2 = FlipWeek.s_nColor6;
-            Color crf3 = FlipWeek.s_nColor9;
+            Color crf1 = FlipWeek.s_nTextColor;
+            Color crf2 = FlipWeek.s_nBackColor;
+            Color crf3 = FlipWeek.s_nOutline;
             Color crf4 = FlipWeek.s_nRokuy1;
             string sekki;
             string rokuyou = App.Roku24.get(DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day, out sekki);

@@ -22,8 +22,8 @@ namespace FlipCalendar
         {
             InitializeComponent();
 
-            Loaded += MainWindow_Loaded;
-            KeyDown += MainWindow_KeyDown;
+            Loaded += SubWindow_Loaded;
+            KeyDown += SubWindow_KeyDown;
 
             App.Calendar = Calendar;
 
@@ -57,22 +57,22 @@ namespace FlipCalendar
                     Properties.Settings.Default.MainWindow = string.Format("44,0,1,-1,-1,-1,-1,{0:F0},{1:F0},{2:F0},{3:F0}",
                                     left, top, left + w, top + h);
                 }
-                WINDOWPLACEMENT w2 = WINDOWPLACEMENT.CreateFromCsv(Properties.Settings.Default.MainWindow);
-                int ww = w2.rcNormalPosition_right - w2.rcNormalPosition_left;
-                int wh = w2.rcNormalPosition_bottom - w2.rcNormalPosition_top;
+                WINDOWPLACEMENT placement = WINDOWPLACEMENT.CreateFromCsv(Properties.Settings.Default.MainWindow);
+                int ww = placement.rcNormalPosition_right - placement.rcNormalPosition_left;
+                int wh = placement.rcNormalPosition_bottom - placement.rcNormalPosition_top;
                 // A 128x128 square around the window centre is tested instead of the whole
                 // rectangle, so a window that is only partly off screen still gets its saved
                 // position back.
-                int wl = w2.rcNormalPosition_left + ww / 2 - 64;
-                int wt = w2.rcNormalPosition_top + wh / 2 - 64;
-                int wr = w2.rcNormalPosition_right - ww / 2 + 64;
-                int wb = w2.rcNormalPosition_bottom - wh / 2 + 64;
+                int wl = placement.rcNormalPosition_left + ww / 2 - 64;
+                int wt = placement.rcNormalPosition_top + wh / 2 - 64;
+                int wr = placement.rcNormalPosition_right - ww / 2 + 64;
+                int wb = placement.rcNormalPosition_bottom - wh / 2 + 64;
 
                 if(Win32API.CheckScreen(ref wl, ref wt, ref wr, ref wb))
                 {
                     // Only the position is restored; SWP_NOSIZE keeps the size that frameUpdate
                     // works out from the scale and angle.
-                    Win32API.SetWindowPos(Handle, 0, w2.rcNormalPosition_left, w2.rcNormalPosition_top, 0, 0, Win32API.SWP_NOSIZE | Win32API.SWP_NOZORDER | Win32API.SWP_NOACTIVATE);
+                    Win32API.SetWindowPos(Handle, 0, placement.rcNormalPosition_left, placement.rcNormalPosition_top, 0, 0, Win32API.SWP_NOSIZE | Win32API.SWP_NOZORDER | Win32API.SWP_NOACTIVATE);
                 }
 
                 // The system menu and maximize box are removed from the native style, so a
@@ -102,7 +102,7 @@ namespace FlipCalendar
         IntPtr Handle { get { return new WindowInteropHelper(this).Handle; } }
         Rect m_PrimaryArea;
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void SubWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // マウスの左ボタンが押された
             this.MouseLeftButtonDown += (se, ex) =>
@@ -111,7 +111,7 @@ namespace FlipCalendar
                 DragMove();
             };
 
-            this.MouseWheel += MainWindow_MouseWheel;
+            this.MouseWheel += SubWindow_MouseWheel;
 
             // FormUpdate is subscribed before the first call below, so later changes raised by the
             // control reapply the stored angle and scale.
@@ -137,16 +137,16 @@ namespace FlipCalendar
 
             // The child order must match the XAML TransformGroup: rotate, then scale, then
             // translate.
-            RotateTransform _Rotate = transform.Children[0] as RotateTransform;
-            ScaleTransform _Scale = transform.Children[1] as ScaleTransform;
-            TranslateTransform _Transl = transform.Children[2] as TranslateTransform;
+            RotateTransform rotate = transform.Children[0] as RotateTransform;
+            ScaleTransform scale = transform.Children[1] as ScaleTransform;
+            TranslateTransform translate = transform.Children[2] as TranslateTransform;
 
-            if (null == _Rotate || null == _Scale || null == _Transl)
+            if (null == rotate || null == scale || null == translate)
                 return;
 
-            App._Rotate = _Rotate;
-            App._Scale = _Scale;
-            App._Transl = _Transl;
+            App._Rotate = rotate;
+            App._Scale = scale;
+            App._Transl = translate;
         }
         private void FormUpdate(object sender, EventArgs e)
         {
@@ -238,7 +238,7 @@ namespace FlipCalendar
 
 
         // キーが押された
-        private void MainWindow_KeyDown(object sender, KeyEventArgs e)
+        private void SubWindow_KeyDown(object sender, KeyEventArgs e)
         {
             // Only Shift held alone counts; Shift+Ctrl leaves the key doing its forward or
             // unshifted action.
@@ -364,7 +364,7 @@ namespace FlipCalendar
                     break;
             }
         }
-        private void MainWindow_MouseWheel(object sender, MouseWheelEventArgs e)
+        private void SubWindow_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             if (Properties.Settings.Default.DispZoom)
             {

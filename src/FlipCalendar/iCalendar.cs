@@ -306,89 +306,89 @@ namespace FlipCalendar
 			char[] seps = { '\r', '\n' };
 			string[] spl = { "------\r\n", "------\n" };
 			App.getDate(data.nDate, out year, out month, out day);
-			var time8 = new DateTime(year, month, day, 8, 0, 0);
-			var sTime = time8;
+			var eTime = new DateTime(year, month, day, 8, 0, 0);
+			var sTime = eTime;
 
 			// Each "------" line splits the memo into separate events; empty blocks are dropped.
-			foreach (var data1 in data.strMemo.Split(spl, StringSplitOptions.RemoveEmptyEntries))
+			foreach (var block in data.strMemo.Split(spl, StringSplitOptions.RemoveEmptyEntries))
 			{
 				var sum = string.Empty;
 				var desc = string.Empty;
 				bool bTime = false;
-				foreach (var data2 in data1.Split(seps))
+				foreach (var line in block.Split(seps))
 				{
-					var sep = data2.IndexOf(':');
+					var sep = line.IndexOf(':');
 					if (0 < sep && !bTime)
 					{
 						// Hour field is the one or two characters before the colon: two only when
 						// the one two places before the colon is a digit, so "～9:30" gives hr=1.
-						var hr = 2 <= sep && char.IsAsciiDigit(data2[sep - 2]) ? 2 : 1;
-						DateTime ate;
+						var hr = 2 <= sep && char.IsAsciiDigit(line[sep - 2]) ? 2 : 1;
+						DateTime time;
 						// Minutes need two digits after the colon; "9:3" fails the length check
 						// and the line falls through as text.
-						if (sep + 2 < data2.Length &&
-							int.TryParse(data2.Substring(sep - hr, hr), out hour) &&
-							int.TryParse(data2.Substring(sep + 1, 2), out min) &&
-							DateTime.TryParse(string.Format(DTString, year, month, day, hour, min), out ate))
+						if (sep + 2 < line.Length &&
+							int.TryParse(line.Substring(sep - hr, hr), out hour) &&
+							int.TryParse(line.Substring(sep + 1, 2), out min) &&
+							DateTime.TryParse(string.Format(DTString, year, month, day, hour, min), out time))
 						{
 							// Both the event start and the running end are moved to the parsed
 							// time, so a later "～" range on the same block can overwrite only the
 							// end.
-							sTime = time8 = ate;
+							sTime = eTime = time;
 							bTime = true;
 							// Text before the time becomes the summary, e.g. "会議10:00" gives
 							// summary "会議".
-							if (0 < sep - hr && sum.Length == 0) sum = data2.Substring(0, sep - hr);
+							if (0 < sep - hr && sum.Length == 0) sum = line.Substring(0, sep - hr);
 						}
 						if (bTime)
 						{
-							var n = data2.IndexOf("～");
+							var n = line.IndexOf("～");
 							if (0 < n)
 							{
-								sep = data2.IndexOf(':', n + 1);
+								sep = line.IndexOf(':', n + 1);
 								if (0 < sep)
 								{
-									hr = 2 <= sep && char.IsAsciiDigit(data2[sep - 2]) ? 2 : 1;
-									if (sep + 2 < data2.Length &&
-										int.TryParse(data2.Substring(sep - hr, hr), out hour) &&
-										int.TryParse(data2.Substring(sep + 1, 2), out min) &&
-										DateTime.TryParse(string.Format(DTString, year, month, day, hour, min), out ate))
+									hr = 2 <= sep && char.IsAsciiDigit(line[sep - 2]) ? 2 : 1;
+									if (sep + 2 < line.Length &&
+										int.TryParse(line.Substring(sep - hr, hr), out hour) &&
+										int.TryParse(line.Substring(sep + 1, 2), out min) &&
+										DateTime.TryParse(string.Format(DTString, year, month, day, hour, min), out time))
 									{
-										time8 = ate;
+										eTime = time;
 										// Text after the end time's minutes becomes the
 										// description, e.g. "10:00～11:30 打合せ" gives " 打合せ".
-										if (sep + 2 < data2.Length && desc.Length == 0) desc = data2.Substring(sep + 3);
+										if (sep + 2 < line.Length && desc.Length == 0) desc = line.Substring(sep + 3);
 										continue;
 									}
 								}
-								if (n + 1 < data2.Length && desc.Length == 0) desc = data2.Substring(n + 1);
+								if (n + 1 < line.Length && desc.Length == 0) desc = line.Substring(n + 1);
 								continue;
 							}
-							if (sep + 3 < data2.Length && desc.Length == 0) desc = data2.Substring(sep + 3);
+							if (sep + 3 < line.Length && desc.Length == 0) desc = line.Substring(sep + 3);
 							continue;
 						}
 					}
 					if (sum.Length == 0)
                     {
-						sum = data2;
+						sum = line;
 					}
 					else if (desc.Length == 0)
 					{
-						desc = data2;
+						desc = line;
 					}
 					else
 					{
-						desc += "\n" + data2;
+						desc += "\n" + line;
 					}
 
 				}
 				// With bHosei set, an end not after the start becomes start plus one hour, so
 				// 10:00 with no end gives 10:00～11:00.
-				if (bHosei && time8 <= sTime) time8 = sTime.Add(new TimeSpan(1,0,0));
+				if (bHosei && eTime <= sTime) eTime = sTime.Add(new TimeSpan(1,0,0));
 
 				if (bTime)
 				{ 
-					vList.Add(new Data(sTime, time8, sum, desc));
+					vList.Add(new Data(sTime, eTime, sum, desc));
 				}
 				else
 				{
@@ -400,7 +400,7 @@ namespace FlipCalendar
 				}
 				// The next block starts where this one ended; with no time of its own it still
 				// becomes an all-day event on the same date.
-				sTime = time8;
+				sTime = eTime;
 			}
 			return 0 < vList.Count;
 		}

@@ -598,25 +598,25 @@ namespace FlipCtrl
         }
         public void UpdateColor()
         {
-            FlipWeek.s_nColor1 = Properties.Settings.Default.Othersday;      // 通常日カード
-            FlipWeek.s_nColor2 = Properties.Settings.Default.Sunday;         // 日曜カード
-            FlipWeek.s_nColor3 = Properties.Settings.Default.Saturday;       // 土曜カード
-            FlipWeek.s_nColor4 = Properties.Settings.Default.TextColor;      // テキスト色
-            FlipWeek.s_nColor5 = Properties.Settings.Default.Today;          // 今日カード
-            FlipWeek.s_nColor6 = Properties.Settings.Default.BackColor;      // 背景色
-            FlipWeek.s_nColor7 = Properties.Settings.Default.Holiday;        // 祝日カード
-            FlipWeek.s_nColor8 = Properties.Settings.Default.MemoMark;       // メモマーク
-            FlipWeek.s_nColor9 = Properties.Settings.Default.Outline;        // カードの線色
-            FlipWeek.s_nRokuy1 = Properties.Settings.Default.Rokuyou1;       // 六曜下部色(先勝)
-            FlipWeek.s_nRokuy2 = Properties.Settings.Default.Rokuyou2;       // 六曜下部色(友引)
-            FlipWeek.s_nRokuy3 = Properties.Settings.Default.Rokuyou3;       // 六曜下部色(先負)
-            FlipWeek.s_nRokuy4 = Properties.Settings.Default.Rokuyou4;       // 六曜下部色(仏滅)
-            FlipWeek.s_nRokuy5 = Properties.Settings.Default.Rokuyou5;       // 六曜下部色(大安)
-            FlipWeek.s_nRokuy6 = Properties.Settings.Default.Rokuyou6;       // 六曜下部色(赤口)
+            FlipWeek.s_nOthersday = Properties.Settings.Default.Othersday;      // 通常日カード
+            FlipWeek.s_nSunday = Properties.Settings.Default.Sunday;         // 日曜カード
+            FlipWeek.s_nSaturday = Properties.Settings.Default.Saturday;       // 土曜カード
+            FlipWeek.s_nTextColor = Properties.Settings.Default.TextColor;      // テキスト色
+            FlipWeek.s_nToday = Properties.Settings.Default.Today;          // 今日カード
+            FlipWeek.s_nBackColor = Properties.Settings.Default.BackColor;      // 背景色
+            FlipWeek.s_nHoliday = Properties.Settings.Default.Holiday;        // 祝日カード
+            FlipWeek.s_nMemoMark = Properties.Settings.Default.MemoMark;       // メモマーク
+            FlipWeek.s_nOutline = Properties.Settings.Default.Outline;        // カードの線色
+            FlipWeek.s_nRokuy1 = Properties.Settings.Default.Rokuyou1;       // 六曜下部色(大安)
+            FlipWeek.s_nRokuy2 = Properties.Settings.Default.Rokuyou2;       // 六曜下部色(赤口)
+            FlipWeek.s_nRokuy3 = Properties.Settings.Default.Rokuyou3;       // 六曜下部色(先勝)
+            FlipWeek.s_nRokuy4 = Properties.Settings.Default.Rokuyou4;       // 六曜下部色(友引)
+            FlipWeek.s_nRokuy5 = Properties.Settings.Default.Rokuyou5;       // 六曜下部色(先負)
+            FlipWeek.s_nRokuy6 = Properties.Settings.Default.Rokuyou6;       // 六曜下部色(仏滅)
 
-            Year.SetColor(FlipWeek.s_nColor4, FlipWeek.s_nColor6, FlipWeek.s_nColor9);
-            Month.SetColor(FlipWeek.s_nColor4, FlipWeek.s_nColor6, FlipWeek.s_nColor9);
-            Clock.SetColor(FlipWeek.s_nColor4, FlipWeek.s_nColor6, FlipWeek.s_nColor9);
+            Year.SetColor(FlipWeek.s_nTextColor, FlipWeek.s_nBackColor, FlipWeek.s_nOutline);
+            Month.SetColor(FlipWeek.s_nTextColor, FlipWeek.s_nBackColor, FlipWeek.s_nOutline);
+            Clock.SetColor(FlipWeek.s_nTextColor, FlipWeek.s_nBackColor, FlipWeek.s_nOutline);
         }
         private void Event_Talking(object sender, TalkingArgs e)
         {

@@ -161,9 +161,9 @@ namespace FlipCtrl
 
         private static void OnText1PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is not Flipper load) { return; }
-            load.textBlockBottom.Text = (string) e.NewValue;
-            load.textBlockFlipTop.Text = (string) e.NewValue;
+            if (d is not Flipper flipper) { return; }
+            flipper.textBlockBottom.Text = (string) e.NewValue;
+            flipper.textBlockFlipTop.Text = (string) e.NewValue;
         }
 
         public string Text2
@@ -174,9 +174,9 @@ namespace FlipCtrl
 
         private static void OnText2PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is not Flipper load) { return; }
-            load.textBlockTop.Text = (string) e.NewValue;
-            load.textBlockFlipBottom.Text = (string) e.NewValue;
+            if (d is not Flipper flipper) { return; }
+            flipper.textBlockTop.Text = (string) e.NewValue;
+            flipper.textBlockFlipBottom.Text = (string) e.NewValue;
         }
 
         /// <summary>
@@ -228,18 +228,18 @@ namespace FlipCtrl
                 Flat.Visibility = Visibility.Visible;
                 if (_FlipType)
                 {
-                    flat6you.Visibility = Visibility.Hidden;
+                    flatRokuyou.Visibility = Visibility.Hidden;
                     flatText.Visibility = Visibility.Visible;
                     flatText.Text = Text2;
                 }
                 else
                 {
                     flatText.Visibility = Visibility.Hidden;
-                    flat6you.Visibility = Visibility.Visible;
-                    flat6youDay.Text = textBlockTop.Text;
-                    flat6youDay.FontSize = textBlockTop.FontSize;
-                    flat6youTyp.Content = textBlockFlipBottom.Text;
-                    flat6youTyp.FontSize = textBlockFlipBottom.FontSize;
+                    flatRokuyou.Visibility = Visibility.Visible;
+                    flatRokuyouDay.Text = textBlockTop.Text;
+                    flatRokuyouDay.FontSize = textBlockTop.FontSize;
+                    flatRokuyouType.Content = textBlockFlipBottom.Text;
+                    flatRokuyouType.FontSize = textBlockFlipBottom.FontSize;
                 }
             }
         }
@@ -297,12 +297,12 @@ namespace FlipCtrl
         {
             var txb = CheckColor(info.text, info.back);
             flatText.Foreground = txb;
-            flat6youDay.Foreground = txb;
-            flat6youTyp.Foreground = _FlipType ? txb : CheckColor(info.roku, info.back);
+            flatRokuyouDay.Foreground = txb;
+            flatRokuyouType.Foreground = _FlipType ? txb : CheckColor(info.roku, info.back);
             textBlockTop.Foreground = txb;
-            // Copies the colour set just above, so this line must stay after the flat6youTyp
+            // Copies the colour set just above, so this line must stay after the flatRokuyouType
             // assignment.
-            textBlockFlipBottom.Foreground = flat6youTyp.Foreground;
+            textBlockFlipBottom.Foreground = flatRokuyouType.Foreground;
             // With a transparent background, the lower half and the front of the flap get
             // transparent text, so only the upper-half text stays visible.
             if (Colors.Transparent != info.back)

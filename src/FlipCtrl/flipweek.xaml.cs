@@ -8,7 +8,7 @@ namespace FlipCtrl
 	using System.Windows.Media.Animation;
 	using FlipCalendar;
 
-	public partial class FlipWeek : System.Windows.Controls.UserControl // System.Windows.Controls.UserControl
+	public partial class FlipWeek : System.Windows.Controls.UserControl
 	{
 		public FlipWeek()
 		{
@@ -118,9 +118,9 @@ namespace FlipCtrl
 		private void GetDayInfo(int i, out DayInfo info)
 		{
 			info = new DayInfo();
-			info.text = s_nColor4;
-			info.back = s_nColor6;
-			info.waku = s_nColor9;
+			info.text = s_nTextColor;
+			info.back = s_nBackColor;
+			info.waku = s_nOutline;
 			// The weekday name comes from the slot offset from StartWeek; the same (StartWeek+i)%7
 			// below decides Sunday (0) and Saturday (6) colours.
 			info.name = App.Weeks[(App.StartWeek + i) % App.Weeks.Length];
@@ -131,16 +131,16 @@ namespace FlipCtrl
 
 			// 祝日
 			if(isHoliday(nYear, nMonth, nDay, ref info.name)) {
-				info.text = s_nColor7;
+				info.text = s_nHoliday;
 			}
 			else
 			// 曜日
 			if(0 == (App.StartWeek+i)%7) {
-				info.text = s_nColor2;
+				info.text = s_nSunday;
 			}
 			else
 			if(6 == (App.StartWeek+i)%7) {
-				info.text = s_nColor3;
+				info.text = s_nSaturday;
 			}
 
 			// 六曜 二十四節気
@@ -152,7 +152,7 @@ namespace FlipCtrl
 
 			// 当日
 			if(m_vDays[i] == App.getToday()) {
-				info.back = s_nColor5;
+				info.back = s_nToday;
 			}
 			else { // 何日前／何日後
 				var today = DateTime.Today;
@@ -170,8 +170,8 @@ namespace FlipCtrl
 
 			// 今月以外
 			if(nMonth != s_nMonth) {
-				info.text = s_nColor1;
-				info.roku = s_nColor1;
+				info.text = s_nOthersday;
+				info.roku = s_nOthersday;
 			}
 			else // ◆
 			switch(info.rokuyou) {
@@ -242,7 +242,7 @@ namespace FlipCtrl
 			info.day  = v.ToString();
 			info.week = data.cWeek;
 			info.month = data.cMonth;
-			info.mark = s_nColor8;
+			info.mark = s_nMemoMark;
 
 			Display(m_vWeek[i], info, disp);
 		}
@@ -303,11 +303,11 @@ namespace FlipCtrl
 
 					TextBlock block = new TextBlock(new Run(weather.descri))
 					{
-						Foreground = new System.Windows.Media.SolidColorBrush(s_nColor4)
+						Foreground = new System.Windows.Media.SolidColorBrush(s_nTextColor)
 					};
 					stack.Children.Add(block);
 
-					ControlLibrary.MsgBox.SetCornerTip(tip, stack, s_nColor6);
+					ControlLibrary.MsgBox.SetCornerTip(tip, stack, s_nBackColor);
 					m_vWeek[i].ToolTip = tip;
 				}
 				i++;
@@ -415,9 +415,9 @@ namespace FlipCtrl
 			// Set before the tiles change so weather updates and clicks stay blocked while the
 			// message is shown.
 			s_bMessage = true;
-			info.text = (guide) ? System.Windows.Media.Colors.Gold  : s_nColor4;
-			info.back = (guide) ? System.Windows.Media.Colors.Black : s_nColor6;
-			info.waku = s_nColor9;
+			info.text = (guide) ? System.Windows.Media.Colors.Gold  : s_nTextColor;
+			info.back = (guide) ? System.Windows.Media.Colors.Black : s_nBackColor;
+			info.waku = s_nOutline;
 
 			for(int i=0; i<7; i++) {
 				m_vWeek[i].WeatherOff();
@@ -523,7 +523,7 @@ namespace FlipCtrl
 			App.GetMemoData(m_vDays[i], data, i);
 			info.week = data.cWeek;
 			info.month = data.cMonth;
-			info.mark = s_nColor8;
+			info.mark = s_nMemoMark;
 
 			flip.SetColor(info);
 
@@ -670,15 +670,15 @@ namespace FlipCtrl
 		private uint[]    m_vDays = new uint[7];
 		private Flipper[] m_vWeek = new Flipper[7];
 
-		public static System.Windows.Media.Color s_nColor1 = System.Windows.Media.Colors.Gray;
-		public static System.Windows.Media.Color s_nColor2 = System.Windows.Media.Colors.Red;
-		public static System.Windows.Media.Color s_nColor3 = System.Windows.Media.Colors.Blue;
-		public static System.Windows.Media.Color s_nColor4 = System.Windows.Media.Colors.Black;
-		public static System.Windows.Media.Color s_nColor5 = System.Windows.Media.Colors.LightPink;
-		public static System.Windows.Media.Color s_nColor6 = System.Windows.Media.Colors.White;
-		public static System.Windows.Media.Color s_nColor7 = System.Windows.Media.Colors.Red;
-		public static System.Windows.Media.Color s_nColor8 = System.Windows.Media.Colors.Red;
-		public static System.Windows.Media.Color s_nColor9 = System.Windows.Media.Colors.Black;
+		public static System.Windows.Media.Color s_nOthersday = System.Windows.Media.Colors.Gray;
+		public static System.Windows.Media.Color s_nSunday = System.Windows.Media.Colors.Red;
+		public static System.Windows.Media.Color s_nSaturday = System.Windows.Media.Colors.Blue;
+		public static System.Windows.Media.Color s_nTextColor = System.Windows.Media.Colors.Black;
+		public static System.Windows.Media.Color s_nToday = System.Windows.Media.Colors.LightPink;
+		public static System.Windows.Media.Color s_nBackColor = System.Windows.Media.Colors.White;
+		public static System.Windows.Media.Color s_nHoliday = System.Windows.Media.Colors.Red;
+		public static System.Windows.Media.Color s_nMemoMark = System.Windows.Media.Colors.Red;
+		public static System.Windows.Media.Color s_nOutline = System.Windows.Media.Colors.Black;
 
 		// 六曜
 		public static System.Windows.Media.Color s_nRokuy1 = System.Windows.Media.Colors.Pink;

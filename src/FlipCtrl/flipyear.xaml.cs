@@ -8,7 +8,7 @@ namespace FlipCtrl
 	using ControlLibrary;
 	using FlipCalendar;
 
-	public partial class FlipYear : System.Windows.Controls.UserControl // System.Windows.Controls.UserControl
+	public partial class FlipYear : System.Windows.Controls.UserControl
 	{
 		public FlipYear()
 		{
@@ -185,10 +185,10 @@ namespace FlipCtrl
 			int i = 0;
 			foreach(string eto in WarekiTable.s_vZodiac) {
 				string eto2 = "("+eto+")";
-				// The zodiac in parentheses is replaced by its spoken reading; s_v12 must stay in
+				// The zodiac in parentheses is replaced by its spoken reading; s_vZodiacYomi must stay in
 				// the same order as WarekiTable.s_vZodiac. A match at index 0 is ignored.
 				if(0 < str.IndexOf(eto2)) {
-					str = str.Replace(eto2, " ") + s_v12[i] + "どし";
+					str = str.Replace(eto2, " ") + s_vZodiacYomi[i] + "どし";
 					break;
 				}
 				i++;
@@ -198,7 +198,7 @@ namespace FlipCtrl
 		}
 
 	    // 年表示
-	    static private string[] s_v12 = new string[12] 
+	    static private string[] s_vZodiacYomi = new string[12] 
 		{
 		    "ねずみ", "うし"  , "とら"    , "うさぎ", "たつ"      , "へび"    ,
 		    "うま"  , "ひつじ", "さる"    , "とり"  , "いぬ"      , "いのしし"

@@ -384,18 +384,18 @@ namespace IcsConvert {
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
             if (null == Icslist.SelectedItem) { return; }
-            CheckBox a = sender as CheckBox;
-            if (null == a) { return; }
+            CheckBox checkBox = sender as CheckBox;
+            if (null == checkBox) { return; }
 
-            bool f = false;
-            IList g = Icslist.SelectedItems;
-            foreach (MyData v in g) { if (v == a.DataContext) { f = true; break; } }
-            if (true == f)
+            bool inSelection = false;
+            IList selected = Icslist.SelectedItems;
+            foreach (MyData row in selected) { if (row == checkBox.DataContext) { inSelection = true; break; } }
+            if (true == inSelection)
             {
-                var h = a.IsChecked;
-                if (null != h)
+                var isChecked = checkBox.IsChecked;
+                if (null != isChecked)
                 {
-                    foreach (MyData v in g) { v.IsSelected = (bool)h; }
+                    foreach (MyData row in selected) { row.IsSelected = (bool)isChecked; }
                 }
             }
         }
