@@ -572,7 +572,7 @@ namespace FlipCalendar
             {
                 if (n.nDate == nKey)
                 {
-                    data.CopyTo(n);
+                    data.CopyFrom(n);
                     return index;
                 }
                 index++;

@@ -126,14 +126,14 @@ namespace FlipCalendar
 			if (this == data)
 				return;
 
-			CopyTo(data);
+			CopyFrom(data);
 		}
 
 		/// <summary>
 		/// コピー
 		/// </summary>
 		/// <param name="data"></param>
-		public void CopyTo(MemoData data)
+		public void CopyFrom(MemoData data)
 		{
 			nDate = data.nDate;
 			strMemo = data.strMemo;

@@ -66,18 +66,17 @@ namespace FlipCalendar
 		/// <param name="data"></param>
 		public MonthData(MonthData data)
 		{
-			// CopyTo copies from data into this instance.
 			if (this == data)
 				return;
 
-			CopyTo(data);
+			CopyFrom(data);
 		}
 
 		/// <summary>
 		/// コピー
 		/// </summary>
 		/// <param name="data"></param>
-		public void CopyTo(MonthData data)
+		public void CopyFrom(MonthData data)
 		{
 			bMonth = data.bMonth;
 			bDay = data.bDay;

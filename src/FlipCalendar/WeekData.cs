@@ -66,18 +66,17 @@ namespace FlipCalendar
 		/// <param name="data"></param>
 		public WeekData(WeekData data)
 		{
-			// CopyTo copies from data into this instance.
 			if (this == data)
 				return;
 
-			CopyTo(data);
+			CopyFrom(data);
 		}
 
 		/// <summary>
 		/// コピー
 		/// </summary>
 		/// <param name="data"></param>
-		public void CopyTo(WeekData data)
+		public void CopyFrom(WeekData data)
 		{
 			bKubun = data.bKubun;
 			bWeek = data.bWeek;

@@ -155,7 +155,7 @@ namespace FlipCalendar {
     /// Maps a colour to its index in App.vColors2 and back. An unknown colour shows as index 0, and
     /// an out-of-range index becomes red.
     /// </summary>
-    public class ColorToVisibilityConverter : IValueConverter
+    public class ColorToIndexConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
