@@ -1,13 +1,3 @@
-using FlipCalendar.Properties;
-using Microsoft.Win32;
-using System.Runtime.CompilerServices;
-using System.Security.Cryptography;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
-using windrawingMedia = System.Windows.Media;
-
-
 namespace FlipCalendar
 {
     /// <summary>
