@@ -197,10 +197,10 @@ namespace IcsConvert {
             Title = file;
 
             iCalendar ic = new iCalendar();
-            List<iCalendar.Data> d;
+            List<iCalendar.Data> list;
             // On a read failure the reader's message is kept for the caller and nothing is added
             // to the list.
-            if (ic.Read(file, out d) is false)
+            if (ic.Read(file, out list) is false)
             {
                 Message = ic.Message;
                 return false;
@@ -208,12 +208,11 @@ namespace IcsConvert {
             // A non-empty message after a successful read is kept as a warning while the entries
             // are still loaded.
             if (0 < ic.Message.Length) { Message = ic.Message; }
-            if (d != null)
+            if (list != null)
             {
-                foreach (var a in d)
+                foreach (var data in list)
                 {
-                    MyData b = new MyData(a);
-                    IcsCollection.Add(b);
+                    IcsCollection.Add(new MyData(data));
                 }
             }
             return true;
@@ -227,15 +226,14 @@ namespace IcsConvert {
             iCalendar ic = new iCalendar();
             // Each memo can give zero or more entries; a memo that fails to parse still adds its
             // message, and each distinct message is added only once.
-            foreach (MemoData a in vList)
+            foreach (MemoData memo in vList)
             {
-                List<iCalendar.Data> lic = new List<iCalendar.Data>();
-                if (ic.Parser(a, lic, true))
+                List<iCalendar.Data> list = new List<iCalendar.Data>();
+                if (ic.Parser(memo, list, true))
                 {
-                    foreach (var b in lic)
+                    foreach (var data in list)
                     {
-                        MyData c = new MyData(b);
-                        IcsCollection.Add(c);
+                        IcsCollection.Add(new MyData(data));
                     }
                 }
                 if (0 < ic.Message.Length && Message.IndexOf(ic.Message) < 0) { Message += (ic.Message + "\n"); }
