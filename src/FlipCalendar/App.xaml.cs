@@ -716,8 +716,7 @@ namespace FlipCalendar
             VerInfo.Copyright = "Copyright 2013-2026.";
             VerInfo.IconImage = new BitmapImage(new Uri(_moduleIcon));
             VerInfo.Field = rect;
-            var wkd = new AboutDialog(VerInfo);
-            wkd.ShowDialog(hwnd, null);
+            new AboutDialog(VerInfo).ShowDialog(hwnd, null);
         }
         #endregion
 
