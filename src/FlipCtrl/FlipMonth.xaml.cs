@@ -598,15 +598,15 @@ namespace FlipCtrl
         }
         public void UpdateColor()
         {
-            FlipWeek.s_nOthersday = Properties.Settings.Default.Othersday;      // 通常日カード
+            FlipWeek.s_nOthersday = Properties.Settings.Default.Othersday;   // 通常日カード
             FlipWeek.s_nSunday = Properties.Settings.Default.Sunday;         // 日曜カード
-            FlipWeek.s_nSaturday = Properties.Settings.Default.Saturday;       // 土曜カード
-            FlipWeek.s_nTextColor = Properties.Settings.Default.TextColor;      // テキスト色
-            FlipWeek.s_nToday = Properties.Settings.Default.Today;          // 今日カード
-            FlipWeek.s_nBackColor = Properties.Settings.Default.BackColor;      // 背景色
-            FlipWeek.s_nHoliday = Properties.Settings.Default.Holiday;        // 祝日カード
-            FlipWeek.s_nMemoMark = Properties.Settings.Default.MemoMark;       // メモマーク
-            FlipWeek.s_nOutline = Properties.Settings.Default.Outline;        // カードの線色
+            FlipWeek.s_nSaturday = Properties.Settings.Default.Saturday;     // 土曜カード
+            FlipWeek.s_nTextColor = Properties.Settings.Default.TextColor;   // テキスト色
+            FlipWeek.s_nToday = Properties.Settings.Default.Today;           // 今日カード
+            FlipWeek.s_nBackColor = Properties.Settings.Default.BackColor;   // 背景色
+            FlipWeek.s_nHoliday = Properties.Settings.Default.Holiday;       // 祝日カード
+            FlipWeek.s_nMemoMark = Properties.Settings.Default.MemoMark;     // メモマーク
+            FlipWeek.s_nOutline = Properties.Settings.Default.Outline;       // カードの線色
             FlipWeek.s_nRokuy1 = Properties.Settings.Default.Rokuyou1;       // 六曜下部色(大安)
             FlipWeek.s_nRokuy2 = Properties.Settings.Default.Rokuyou2;       // 六曜下部色(赤口)
             FlipWeek.s_nRokuy3 = Properties.Settings.Default.Rokuyou3;       // 六曜下部色(先勝)
