@@ -100,7 +100,6 @@ namespace FlipCalendar
       s_vWareki.Clear();
       Uri uri = new Uri("pack://application:,,,/Resources/WarekiTable.res", UriKind.Absolute);
 
-      int loadcount = 0;
       List<string> ary = new List<string>();
       string str;
       string strJidai = string.Empty;
@@ -138,8 +137,6 @@ namespace FlipCalendar
 
               if (0 != ary.Count)
               {
-                loadcount++;
-
                 // A seven-cell row carries a period name in column 1. It is removed so the indexes
                 // line up with six-cell rows, which reuse the last period seen.
                 if (7 == ary.Count)
