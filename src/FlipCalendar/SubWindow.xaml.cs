@@ -215,7 +215,7 @@ namespace FlipCalendar
                 double h = App.CALENDAR_HEIGHT * rate;
                 Point center = new Point(wp.X + w / 2, wp.Y + h / 2);
 
-                Properties.Settings.Default.PointX = (int)(center.X - App.CALENDAR_WIDTH / 2);                             // メインメニューの座標を保存
+                Properties.Settings.Default.PointX = (int)(center.X - App.CALENDAR_WIDTH / 2);        // メインメニューの座標を保存
                 Properties.Settings.Default.PointY = (int)(center.Y - App.CALENDAR_HEIGHT / 2);
             }
             Properties.Settings.Default.MainWindow = Win32API.GetWindowPosition(this);
